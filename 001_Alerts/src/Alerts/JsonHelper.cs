@@ -1,0 +1,23 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+
+namespace Alerts
+{
+    internal static class JsonHelper
+    {
+        private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings()
+        {
+            ContractResolver = new CamelCasePropertyNamesContractResolver()
+        };
+
+        internal static string Serialize(object value)
+        {
+            return JsonConvert.SerializeObject(value, Settings);
+        }
+
+        internal static T0 Deserialize<T0>(string json)
+        {
+            return JsonConvert.DeserializeObject<T0>(json, Settings);
+        }
+    }
+}

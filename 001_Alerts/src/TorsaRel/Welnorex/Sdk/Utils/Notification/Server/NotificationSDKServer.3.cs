@@ -1,0 +1,79 @@
+using FirebaseAdmin;
+using Google.Apis.Auth.OAuth2;
+using TorsaRel.Welnorex.Sdk.Utils.Notification.Server.Exceptions;
+using System;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using Newtonsoft.Json;
+using jose;
+using System.IO;
+using System.Security.Cryptography;
+
+namespace TorsaRel.Welnorex.Sdk.Utils.Notification.Server
+{
+    public class NotificationSDKServerSettings
+    {
+        public const int DEFAULT_THREAD_MAX_NUMBER = 20;
+        public const int DEFAULT_THREAD_TIMEOUT = 60000;
+        public const int DEFAULT_CONNECTION_TIMEOUT = 20000;
+        
+        public int ThreadMaxNumber { get; set; }
+        public int ThreadTimeout { get; set; }
+        public int ConnectionTimeout { get; set; }
+
+        public NotificationSDKServerSettings()
+        {
+            ThreadMaxNumber = DEFAULT_THREAD_MAX_NUMBER;
+            ThreadTimeout = DEFAULT_THREAD_TIMEOUT;
+            ConnectionTimeout = DEFAULT_CONNECTION_TIMEOUT;
+        }
+    }
+
+    public class NotificationSDKServerCredentials
+    {
+        public String AndroidFirebaseServiceAccountJson { get; private set; }
+        public Stream AndroidFirebaseServiceAccountJsonStream { get; private set; }
+        public byte[] AndroidFirebaseServiceAccountJsonBytes { get; private set; }
+        public bool IOSUseSandboxGateway { get; private set; }
+        public String IOSP8CertificatePath { get; private set; }
+        public String IOSKeyID { get; private set; }
+        public String IOSTeamID { get; private set; }
+        public String IOSBundleID { get; private set; }
+        public bool WPconfigured { get; private set; }
+
+        public NotificationSDKServerCredentials()
+        {
+            AndroidFirebaseServiceAccountJson = null;
+            IOSUseSandboxGateway = true;
+            IOSP8CertificatePath = null;
+            IOSTeamID = null;
+            IOSBundleID = null;
+            IOSKeyID = null;
+        }
+
+        public void SetAndroidFirebaseServiceAccountJson(string firebaseServiceAccountJson)
+        {
+            AndroidFirebaseServiceAccountJson = firebaseServiceAccountJson;
+        }
+
+        public void SetAndroidFirebaseServiceAccountJsonStream(Stream firebaseServiceAccountJsonStream)
+        {
+            AndroidFirebaseServiceAccountJsonStream = firebaseServiceAccountJsonStream;
+        }
+
+        public void SetAndroidFirebaseServiceAccountJsonBytes(byte[] firebaseServiceAccountJsonBytes)
+        {
+            AndroidFirebaseServiceAccountJsonBytes = firebaseServiceAccountJsonBytes;
+        }
+
+        public void SetIOSPlatformCredentials(bool useSandboxGateway, string p8CertificatePath, string keyID, string teamID, string bundleID)
+        {
+            IOSUseSandboxGateway = useSandboxGateway;
+            IOSP8CertificatePath = p8CertificatePath;
+            IOSKeyID = keyID;
+            IOSTeamID = teamID;
+            IOSBundleID = bundleID;
+        }
+
+    }
+}

@@ -1,0 +1,24 @@
+namespace Crypto
+{
+	using System;
+	using System.Collections.ObjectModel;
+
+	/// <summary>
+	/// Container class to implement the success/failure pattern with an error code as failure.
+	/// </summary>
+	internal class CryptoResult
+	{
+		public readonly Nullable<int> ErrorCode;
+		public readonly ReadOnlyCollection<byte> Data;
+
+		public CryptoResult(int success) : this(success, (byte[])null)
+		{
+		}
+
+		public CryptoResult(int success, byte[] value)
+		{
+			this.ErrorCode = success;
+			this.Data = value == null ? null : Array.AsReadOnly(value);
+		}
+	}
+}
