@@ -4,20 +4,20 @@ namespace Alerts
 {
     internal class ResponseBody
     {
-        private ErrorCode details;
+        private ErrorCode reason;
 
         private long? timestamp;
 
-        public ErrorCode Details
+        public ErrorCode Reason
         {
             get
             {
-                return details;
+                return reason;
             }
 
             set
             {
-                details = value;
+                reason = value;
             }
         }
 

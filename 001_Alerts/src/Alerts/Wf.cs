@@ -6,7 +6,10 @@ using Google.Apis.Auth.OAuth2;
 
     internal enum ResultKind {
         Success,
-        Failure
+        Failure,
+        Production,
+        Development,
+        Sandbox = Development
     }
 
     internal interface INotificationClient : IDisposable {

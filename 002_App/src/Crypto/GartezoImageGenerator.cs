@@ -41,7 +41,7 @@ namespace Crypto
             // Parity counts 50 and 336 select a horizontal layout; every other count is laid out
             // vertically.
             bool vertical = imageParams.ParityBytes != 50 && imageParams.ParityBytes != 336;
-            return GartezoImageFactory.CreateGartezoImage(BitChunker.ConcatAndEncode(rsEncodedCode, onPaper, vertical, imageParams.CodeSquaresPerSide), size, imageParams.CodeSquaresPerSide);
+            return GartezoImageRenderer.CreateGartezoImage(BitChunker.ConcatAndEncode(rsEncodedCode, onPaper, vertical, imageParams.CodeSquaresPerSide), size, imageParams.CodeSquaresPerSide);
         }
 
         /// <summary>

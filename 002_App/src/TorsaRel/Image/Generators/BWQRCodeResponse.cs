@@ -17,10 +17,10 @@ namespace TorsaRel.Image.Generators {
 
         /// <summary>
         /// Clears every row, then the outer array, before dropping the reference; null rows are
-        /// skipped, and nothing is cleared when fr is already set.
+        /// skipped, and nothing is cleared when isDisposed is already set.
         /// </summary>
         override protected void Dispose(bool disposing) {
-            if (!this.fr) {
+            if (!this.isDisposed) {
                 if (BooleanMatrix != null) {
                     for (int i = 0; i < BooleanMatrix.Length; i++)
                     {

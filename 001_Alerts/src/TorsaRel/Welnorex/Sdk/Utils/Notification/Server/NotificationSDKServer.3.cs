@@ -5,7 +5,7 @@ using System;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
-using jose;
+using Jose;
 using System.IO;
 using System.Security.Cryptography;
 
