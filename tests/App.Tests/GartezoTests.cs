@@ -53,8 +53,8 @@ namespace App.Tests
         [Theory]
         [InlineData(null, 5, -5004)]
         [InlineData("", 5, -5004)]
-        [InlineData("abc", 5, -5007)]
-        [InlineData("zz", 5, -5006)]
+        [InlineData("abc", 0, -5007)]
+        [InlineData("zz", 0, -5006)]
         [InlineData("ab", 0, -5003)]
         [InlineData("ab", 81, -5003)]
         public void SignRejectsBadInput(string input, int square, int code)
