@@ -22,10 +22,12 @@ namespace Alerts.Tests
         {
             var server = new NotificationSDKServer(new NotificationSDKServerCredentials());
             server.AwaitSendTerminationAndFinish();
+            server.Dispose();
             Assert.Equal(-5425, Assert.Throws<NotificationSDKServerException>(() => server.AwaitSendTerminationAndFinish()).ErrorCode);
             Assert.Equal(-5425, Assert.Throws<NotificationSDKServerException>(() => server.SendNotification(TestData.Android("fcm-token"), new Notification("t", "s", "c"))).ErrorCode);
 
             var disposed = new NotificationSDKServer(new NotificationSDKServerCredentials());
+            disposed.Dispose();
             disposed.Dispose();
             Assert.Equal(-5425, Assert.Throws<NotificationSDKServerException>(() => disposed.SendNotification(TestData.IOS(), new Notification("t", "s", "c"))).ErrorCode);
         }

@@ -1,6 +1,12 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using TorsaRel.Welnorex.Sdk.Utils.Notification.Server;
 using TorsaRel.Welnorex.Sdk.Utils.Notification.Server.Exceptions;
 using Xunit;
@@ -91,6 +97,38 @@ namespace Alerts.Tests
         {
             Assert.Equal(-5403, SendError(IOSCredentials(), TestData.IOS("0123456789abcdef")));
             Assert.Equal(-5403, SendError(IOSCredentials(), TestData.IOS(TestData.DeviceToken.Replace('a', 'g'))));
+        }
+
+        [Fact]
+        public void IOSSendThroughTheSandboxGatewayEndsInTheErrorEvent()
+        {
+            var server = new NotificationSDKServer(IOSCredentials());
+            var errors = new ConcurrentBag<NotificationSDKServerException>();
+            server.OnSendNotificationError += (tracking, id, e) => errors.Add(e);
+            server.SendNotification(TestData.IOS(), new Notification("t", "s", "c"));
+            server.AwaitSendTerminationAndFinish();
+
+            // The APNs host and path are hidden strings (null here), so the request can't be formed;
+            // the sandbox gateway itself must still have its host entry.
+            var error = Assert.Single(errors);
+            Assert.Equal(-5400, error.ErrorCode);
+            Assert.IsNotType<KeyNotFoundException>(error.InnerException);
+        }
+
+        [Fact]
+        public void FinishedSendsLeaveTheQueue()
+        {
+            var server = new NotificationSDKServer(IOSCredentials());
+            server.SendNotification(TestData.IOS(), new Notification("t", "s", "c"));
+            var queue = (ConcurrentQueue<Task>)typeof(NotificationSDKServer).GetField("sendingQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+
+            var watch = Stopwatch.StartNew();
+            while (!queue.IsEmpty && watch.Elapsed < TimeSpan.FromSeconds(15))
+            {
+                Thread.Sleep(100);
+            }
+            server.AwaitSendTerminationAndFinish();
+            Assert.True(queue.IsEmpty);
         }
 
         [Fact]

@@ -28,7 +28,7 @@ namespace Alerts
 
         internal TokenProvider(string keyText, string keyId, string teamId, string bundleId)
         {
-            List<string> lines = keyText.Split('\n').ToList();
+            List<string> lines = keyText.Trim().Split('\n').ToList();
             PrivateKeyBase64 = lines
                 .Where((string line, int index) => index != 0 && index != lines.Count - 1)
                 .Aggregate((string first, string second) => first + second);

@@ -381,7 +381,8 @@ namespace TorsaRel.Welnorex.Sdk.Utils.Notification.Server
             {
                 while (!terminated)
                 {
-                    var tasks = sendingQueue.TakeWhile(e => e.IsCompleted);
+                    var tasks = sendingQueue.TakeWhile(e => e.IsCompleted).ToList();
+                    tasks.ForEach(e => sendingQueue.TryDequeue(out _));
 
                     await Task.WhenAll(tasks).ConfigureAwait(false);
                     await Task.Delay(tasks.Any() ? 1000 : 5000, tokenSource.Token).ConfigureAwait(false);
@@ -444,7 +445,10 @@ namespace TorsaRel.Welnorex.Sdk.Utils.Notification.Server
         /// <param name="disposing">disposing</param>
         protected virtual void Dispose(bool disposing)
         {
-            AwaitSendTerminationAndFinish();
+            if (!terminated)
+            {
+                AwaitSendTerminationAndFinish();
+            }
         }
 
         #endregion
