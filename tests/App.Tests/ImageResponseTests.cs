@@ -16,6 +16,7 @@ namespace App.Tests
         [Theory]
         [InlineData("sign.png", new byte[] { 0x89, 0x50, 0x4E, 0x47 })]
         [InlineData("sign.jpeg", new byte[] { 0xFF, 0xD8, 0xFF })]
+        [InlineData("sign.jpg", new byte[] { 0xFF, 0xD8, 0xFF })]
         [InlineData("sign.webp", new byte[] { 0x52, 0x49, 0x46, 0x46 })]
         public void SaveImageWritesTheFormatOfTheExtension(string name, byte[] magic)
         {
@@ -34,6 +35,17 @@ namespace App.Tests
             Assert.False(File.Exists(path));
             Assert.Throws<ArgumentNullException>(() => sign.SaveImage(null));
             Assert.Throws<ArgumentNullException>(() => sign.SaveImage("  "));
+        }
+
+        [Theory]
+        [InlineData("sign.BMP")]
+        [InlineData("sign.heif")]
+        public void SaveImageRejectsFormatsItCannotWrite(string name)
+        {
+            using var sign = new ImageGeneratorSDK().GenerateGartezoSign(3, GartezoTests.Hex(20));
+            var path = Path.Combine(folder, name);
+            Assert.Equal(-5000, Assert.Throws<ImageGeneratorSDKException>(() => sign.SaveImage(path)).ErrorCode);
+            Assert.False(File.Exists(path));
         }
 
         [Fact]

@@ -58,7 +58,7 @@ namespace Crypto {
             innerRadius -= 3;
 
             // Black paint for the outer frame
-            SKPaint paint = new SKPaint { Color = SKColors.Black, IsAntialias = true };
+            using SKPaint paint = new SKPaint { Color = SKColors.Black, IsAntialias = true };
             // With pixelsPerSquare 6, squaresPerSide 20 and offset 0, the bitmap is 180 wide. The
             // outer frame starts at 12 and is 156 wide, ending at 168. The inner zone starts at 24
             // and is 132 wide, ending at 156. This leaves a black band 2 modules thick.
@@ -104,7 +104,7 @@ namespace Crypto {
 
             // The first columns and rows are reserved for the frame
             int start = 5;
-            SKPaint paint = new SKPaint { IsAntialias = true };
+            using SKPaint paint = new SKPaint { IsAntialias = true };
             // Modules start at cell 5, one cell inside the white zone, which begins at cell 4. In
             // the example above the first module sits at 30 and the last at 144. i is the x cell
             // and j the y cell, so c walks the array down each column first. modulatedCode must

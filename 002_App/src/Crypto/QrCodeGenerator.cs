@@ -200,7 +200,7 @@ namespace Crypto
                         case 2:
                             return 3391;
                         case 3:
-                            return 3391;
+                            return 2420;
                         case 4:
                             return 1852;
                     }

@@ -325,8 +325,8 @@ internal sealed class Inflater
         }
         internal void ReadRawBytes(byte[] buffer, int offset, int count)
         {
-            var read = stream.Read(buffer, offset, count);
-            totalBitsRead += read << 3;
+            stream.ReadExactly(buffer, offset, count);
+            totalBitsRead += count << 3;
         }
 
         #endregion
@@ -355,7 +355,7 @@ internal sealed class Inflater
         {
             totalWritten += count;
             if (count >= size) {
-                Array.Copy(source, offset, buffer, 0, size);
+                Array.Copy(source, offset + count - size, buffer, 0, size);
                 position = 0;
                 return;
             }

@@ -203,7 +203,7 @@ namespace App.Compression
                         case 2:
                             return 3391;
                         case 3:
-                            return 3391;
+                            return 2420;
                         case 4:
                             return 1852;
                         default:

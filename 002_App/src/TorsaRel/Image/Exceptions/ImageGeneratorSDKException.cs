@@ -48,10 +48,12 @@ namespace TorsaRel.Image.Exceptions
         public override string Message => string.Format("Error: {0}", this.ErrorCode);
 
         /// <summary>
-        /// Serialization constructor that leaves all restoring to the base Exception.
+        /// Serialization constructor that restores the error code and the cause after the base state.
         /// </summary>
         protected ImageGeneratorSDKException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
+            this.ErrorCode = info.GetInt32(nameof(ErrorCode));
+            this.Cause = (Exception)info.GetValue(nameof(Cause), typeof(Exception));
         }
 
         /// <summary>
@@ -62,6 +64,8 @@ namespace TorsaRel.Image.Exceptions
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
+            info.AddValue(nameof(ErrorCode), this.ErrorCode);
+            info.AddValue(nameof(Cause), this.Cause, typeof(Exception));
         }
     }
 }

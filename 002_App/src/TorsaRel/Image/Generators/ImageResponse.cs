@@ -15,7 +15,7 @@ namespace TorsaRel.Image.Generators
     public abstract class ImageResponse : IDisposable	
     {
         private SKBitmap _imageBitmap;
-        private static readonly string[] _supportedExtensions = {"BMP", "GIF", "ICO", "JPG", "JPEG"}; 
+        private static readonly string[] _supportedExtensions = {"JPG", "JPEG"}; 
         private static readonly SKEncodedImageFormat[] _unsupportedFormats;
         private static readonly SKEncodedImageFormat[] _supportedFormats;
         protected bool isDisposed = false;
@@ -48,7 +48,8 @@ namespace TorsaRel.Image.Generators
             {
                 // Quality 100 is the highest encoder setting, and File.Create overwrites any
                 // existing file.
-                using (var format = imageData.Encode(imageFormat, 100))
+                // Encode gives null for a format that SkiaSharp can only decode, such as Heif.
+                using (var format = imageData.Encode(imageFormat, 100) ?? throw new ImageGeneratorSDKException(-5000))
                 {
                     using (var outputImage = File.Create(newFilePath))
                     {     
@@ -78,10 +79,10 @@ namespace TorsaRel.Image.Generators
                 if (fileExtension.Equals(formatToReturn.ToString(), StringComparison.OrdinalIgnoreCase))
                     break;
                 
-                // When the scan reaches Jpeg, an extension found in _supportedExtensions by exact,
-                // case-sensitive match also ends the search with Jpeg.
+                // When the scan reaches Jpeg, an extension found in _supportedExtensions, ignoring
+                // case, also ends the search with Jpeg.
                 if (formatToReturn.ToString() == SKEncodedImageFormat.Jpeg.ToString())
-                    if (_supportedExtensions.Contains(fileExtension))
+                    if (_supportedExtensions.Contains(fileExtension, StringComparer.OrdinalIgnoreCase))
                         break;
                     
                 counter++;

@@ -31,15 +31,20 @@ namespace Zenmerex.Image.Exceptions
         public ImageGeneratorSDKException(int errorCode) : this(errorCode, null) {}
 
         /// <summary>
-        /// Only the base state is restored on deserialization. ErrorCode and Cause are not stored,
-        /// so they come back as 0 and null.
+        /// ErrorCode and Cause are stored beside the base state and restored on deserialization.
         /// </summary>
         protected ImageGeneratorSDKException(SerializationInfo info, StreamingContext context) 
-            : base(info, context) { }
+            : base(info, context)
+        {
+            ErrorCode = info.GetInt32(nameof(ErrorCode));
+            Cause = (Exception)info.GetValue(nameof(Cause), typeof(Exception));
+        }
 
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
+            info.AddValue(nameof(ErrorCode), ErrorCode);
+            info.AddValue(nameof(Cause), Cause, typeof(Exception));
         }
     }
 }

@@ -267,7 +267,7 @@ namespace Zenmerex.Image.Generators
             var exportInfo = ExtractFilePathAndFormat(filePath);
 
             using (var image = SKImage.FromBitmap(ImageBitmap))
-            using (var encodedData = image.Encode(exportInfo.Format, 100))
+            using (var encodedData = image.Encode(exportInfo.Format, 100) ?? throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR))
             using (var stream = File.Create(exportInfo.FilePath))
             {
                 encodedData.SaveTo(stream);

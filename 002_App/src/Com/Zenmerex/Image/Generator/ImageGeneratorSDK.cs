@@ -182,7 +182,7 @@ namespace Com.Zenmerex.Image.Generator
             // report that as -5001.
             Array.Copy(data, 0, destinationArray, useTwoBytesLengthDataField ? 2 : 1, data.Length);
             BigNumber bigNumber = ImageUtils.ToBigNumber(destinationArray);
-            if (bigNumber.GetSignum() != 0)
+            if (bigNumber.GetSignum() == 0)
             {
                 throw new ImageGeneratorSDKException(-5001);
             }
@@ -277,7 +277,7 @@ namespace Com.Zenmerex.Image.Generator
             // symbol's alphanumeric capacity for that level: 4296, 3391, 2420 and 1852 characters.
             if (errorCorrectionLevel == 1)
             {
-                if (inputValue.Length > 0x10cc)
+                if (inputValue.Length > 0x10c8)
                 {
                     throw new ImageGeneratorSDKException(-5005);
                 }
