@@ -2,7 +2,4 @@ namespace Alerts {
     internal interface IFirebaseAppFactory {
         FirebaseAdmin.FirebaseApp CreateApp(TorsaRel.Welnorex.Sdk.Utils.Notification.Server.NotificationSDKServerCredentials credentials);
     }
-    internal interface INotificationClientFactory {
-        INotificationClient CreateClient(TorsaRel.Welnorex.Sdk.Utils.Notification.Server.NotificationSDKServerCredentials credentials);
-    }
 }

@@ -4,11 +4,6 @@ using TorsaRel.Welnorex.Sdk.Utils.Notification.Server.Constants;
 
 namespace Alerts
 {
-    internal struct ByteRange
-    {
-        public int Start, Length;
-    }
-
     internal enum ErrorCode {
         Code0,
         Code1,

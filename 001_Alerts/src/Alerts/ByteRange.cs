@@ -1,0 +1,7 @@
+namespace Alerts
+{
+    internal struct ByteRange
+    {
+        public int Start, Length;
+    }
+}

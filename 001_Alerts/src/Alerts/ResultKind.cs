@@ -1,0 +1,10 @@
+namespace Alerts
+{
+    internal enum ResultKind {
+        Success,
+        Failure,
+        Production,
+        Development,
+        Sandbox = Development
+    }
+}
