@@ -14,14 +14,14 @@ namespace Alerts
 		/// <returns>The Apple iOS application.</returns>
 		public INotificationClient CreateClient(NotificationSDKServerCredentials credentials)
 		{
-			var authToken = new ApnsClient(
+			var client = new ApnsClient(
 				credentials.IOSP8CertificatePath,
 				credentials.IOSKeyID,
 				credentials.IOSTeamID,
 				credentials.IOSBundleID,
 				!credentials.IOSUseSandboxGateway ? ResultKind.Production : ResultKind.Sandbox);
 
-			return authToken;
+			return client;
 		}
 	}
 }

@@ -52,7 +52,7 @@ namespace Alerts
 		/// <param name="device">The recipient device.</param>
 		/// <param name="notification">The notification to deliver.</param>
 		/// <returns>the task that will send the message to the device.</returns>
-		internal Func<Task> PrepareSend(CredentialRecord device, Notification notification)
+		internal Func<Task> PrepareSend(NotificationIdentifier device, Notification notification)
 		{
 			INotificationClient client = apnsClient.Value;
 
@@ -63,7 +63,7 @@ namespace Alerts
 
 			async Task SendAsync()
 			{
-				SendResult message = await client.SendNotificationAsync(payload, device.Label, null, timeout, 10, false).ConfigureAwait(false);
+				SendResult message = await client.SendNotificationAsync(payload, device.DeviceToken, null, timeout, 10, false).ConfigureAwait(false);
 				if (message.IsSuccess == false)
 				{
 					var errorCode = -5411;
@@ -110,9 +110,9 @@ namespace Alerts
 		/// Validates the notification recipient.
 		/// </summary>
 		/// <param name="recipient">The recipient device.</param>
-		private static void ValidateRecipient(CredentialRecord recipient)
+		private static void ValidateRecipient(NotificationIdentifier recipient)
 		{
-			string token = recipient.Label;
+			string token = recipient.DeviceToken;
 			if (String.IsNullOrEmpty(token) == false &&
 				HexCodec.IsHexString(token) &&
 				token.Length == 64)

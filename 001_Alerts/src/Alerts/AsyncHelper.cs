@@ -9,7 +9,7 @@ namespace Alerts
         private static readonly TaskFactory Factory = new TaskFactory(CancellationToken.None, TaskCreationOptions.None,
             TaskContinuationOptions.None, TaskScheduler.Default);
 
-        internal static T0 RunSyncWithResult<T0>(Func<Task<T0>> func)
+        internal static T RunSyncWithResult<T>(Func<Task<T>> func)
         {
             return Factory.StartNew(func).Unwrap().GetAwaiter().GetResult();
         }

@@ -122,13 +122,13 @@ namespace Alerts
 		/// <param name="device">The recipient device.</param>
 		/// <param name="notification">The notification to deliver.</param>
 		/// <returns>the task that will send the message to the device.</returns>
-		internal Func<Task> PrepareSend(CredentialRecord device, Notification notification)
+		internal Func<Task> PrepareSend(NotificationIdentifier device, Notification notification)
 		{
 			var context = new FirebaseSendContext
 			{
 				owner = this,
 				messaging = FirebaseMessaging.GetMessaging(firebaseApp.Value),
-				message = CreateMessage(notification, device.Payload)
+				message = CreateMessage(notification, device.RegistrationToken)
 			};
 
 			if (GetMessageLength(context.message) > 4096)

@@ -15,9 +15,9 @@ namespace Alerts
             return JsonConvert.SerializeObject(value, Settings);
         }
 
-        internal static T0 Deserialize<T0>(string json)
+        internal static T Deserialize<T>(string json)
         {
-            return JsonConvert.DeserializeObject<T0>(json, Settings);
+            return JsonConvert.DeserializeObject<T>(json, Settings);
         }
     }
 }

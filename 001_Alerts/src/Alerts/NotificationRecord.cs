@@ -3,15 +3,15 @@ namespace Alerts
     internal class NotificationRecord
     {
         private int trackingIdentifier;
-        private string content;
+        private string identifier;
 
         public int TrackingIdentifier { get => this.trackingIdentifier; set => this.trackingIdentifier = value; }
-        public string Content { get => this.content; set => this.content = value; }
+        public string Identifier { get => this.identifier; set => this.identifier = value; }
 
-        public NotificationRecord(string content, TorsaRel.Welnorex.Sdk.Utils.Notification.Server.Notification notification)
+        public NotificationRecord(string identifier, TorsaRel.Welnorex.Sdk.Utils.Notification.Server.Notification notification)
         {
             this.TrackingIdentifier = notification.TrackingIdentifier;
-            this.Content = content;
+            this.Identifier = identifier;
         }
 
         public NotificationRecord()

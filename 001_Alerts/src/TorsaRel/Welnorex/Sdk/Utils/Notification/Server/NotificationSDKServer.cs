@@ -205,7 +205,7 @@ namespace TorsaRel.Welnorex.Sdk.Utils.Notification.Server
         public void SendNotification(string zenmerexNotificationIdentifier, Notification notification)
         {
             Task toSend = CreateSendingTask(zenmerexNotificationIdentifier, notification);
-            NotificationRecord communication = new NotificationRecord { TrackingIdentifier = notification.TrackingIdentifier, Content = zenmerexNotificationIdentifier };
+            NotificationRecord communication = new NotificationRecord { TrackingIdentifier = notification.TrackingIdentifier, Identifier = zenmerexNotificationIdentifier };
 
             sendingQueue.Enqueue(Task.Run(() => SendNotificationAsync(toSend, communication)));
         }
@@ -230,7 +230,7 @@ namespace TorsaRel.Welnorex.Sdk.Utils.Notification.Server
                     throw new NotificationSDKServerException(-5425);
                 }
 
-                CredentialRecord identifier = CredentialRecord.Parse(zenmerexNotificationIdentifier);
+                NotificationIdentifier identifier = NotificationIdentifier.Parse(zenmerexNotificationIdentifier);
                 CheckNotification(notification, GetPlatformName(zenmerexNotificationIdentifier));
                 switch (identifier.Kind)
                 {
@@ -293,7 +293,7 @@ namespace TorsaRel.Welnorex.Sdk.Utils.Notification.Server
         /// <param name="zenmerexNotificationIdentifier">zenmerexNotificationIdentifier</param>
         public NotificationSDKServerPlatformNames GetPlatformName(string zenmerexNotificationIdentifier)
         {
-            int platform = CredentialRecord.Parse(zenmerexNotificationIdentifier).Kind;
+            int platform = NotificationIdentifier.Parse(zenmerexNotificationIdentifier).Kind;
 
             return platform switch
             {
@@ -327,7 +327,7 @@ namespace TorsaRel.Welnorex.Sdk.Utils.Notification.Server
         /// <param name="exception">exception</param>
         private void FireSendNotificationError(NotificationRecord communication, NotificationSDKServerException exception)
         {
-            sendNotificationError?.Invoke(communication.TrackingIdentifier, communication.Content, exception);
+            sendNotificationError?.Invoke(communication.TrackingIdentifier, communication.Identifier, exception);
         }
 
         /// <summary>
@@ -336,7 +336,7 @@ namespace TorsaRel.Welnorex.Sdk.Utils.Notification.Server
         /// <param name="communication">communication</param>
         private void FireSendNotificationSuccess(NotificationRecord communication)
         {
-            sendNotificationSuccess?.Invoke(communication.TrackingIdentifier, communication.Content);
+            sendNotificationSuccess?.Invoke(communication.TrackingIdentifier, communication.Identifier);
         }
 
         /// <summary>

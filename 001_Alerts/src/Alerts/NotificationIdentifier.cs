@@ -4,30 +4,30 @@ using System.Text;
 
 namespace Alerts
 {
-    internal class CredentialRecord
+    internal class NotificationIdentifier
     {
         private const int TAG_KIND = 0;
-        private const int TAG_LABEL = 1;
-        private const int TAG_PAYLOAD = 2;
+        private const int TAG_DEVICE_TOKEN = 1;
+        private const int TAG_REGISTRATION_TOKEN = 2;
 
         private const byte VERSION = 1;
 
         private int kind;
-        private string label;
-        private string payload;
+        private string deviceToken;
+        private string registrationToken;
 
         private readonly string rawValue;
 
         internal int Kind { get => kind; private set => kind = value; }
-        internal string Label { get => label; private set => label = value; }
-        internal string Payload { get => payload; private set => payload = value; }
+        internal string DeviceToken { get => deviceToken; private set => deviceToken = value; }
+        internal string RegistrationToken { get => registrationToken; private set => registrationToken = value; }
 
-        private CredentialRecord()
+        private NotificationIdentifier()
         {
             Kind = 0;
         }
 
-        private CredentialRecord(string hexString)
+        private NotificationIdentifier(string hexString)
         {
             try
             {
@@ -79,12 +79,12 @@ namespace Alerts
                                 throw new NotificationSDKServerException(-5403);
                             }
                             break;
-                        case TAG_LABEL:
-                            Label = Encoding.UTF8.GetString(data, offset, size);
-                            Label = Label.Replace("\"", string.Empty).ToUpper();
+                        case TAG_DEVICE_TOKEN:
+                            DeviceToken = Encoding.UTF8.GetString(data, offset, size);
+                            DeviceToken = DeviceToken.Replace("\"", string.Empty).ToUpper();
                             break;
-                        case TAG_PAYLOAD:
-                            Payload = Encoding.UTF8.GetString(data, offset, size);
+                        case TAG_REGISTRATION_TOKEN:
+                            RegistrationToken = Encoding.UTF8.GetString(data, offset, size);
                             break;
                         default:
                             throw new NotificationSDKServerException(-5403);
@@ -106,9 +106,9 @@ namespace Alerts
             }
         }
 
-        internal static CredentialRecord Parse(string hexString)
+        internal static NotificationIdentifier Parse(string hexString)
         {
-            return new CredentialRecord(hexString);
+            return new NotificationIdentifier(hexString);
         }
 
         private void Validate()
@@ -117,13 +117,13 @@ namespace Alerts
             switch (currentKind)
             {
                 case 1:
-                    if (Label != null || Payload == null)
+                    if (DeviceToken != null || RegistrationToken == null)
                     {
                         throw new NotificationSDKServerException(-5403);
                     }
                     break;
                 case 2:
-                    if (Label == null || Payload != null)
+                    if (DeviceToken == null || RegistrationToken != null)
                     {
                         throw new NotificationSDKServerException(-5403);
                     }
