@@ -171,17 +171,7 @@ namespace Alerts
             {
                 Alert = new AlertPayload(title, body);
                 Badge = badge;
-                int flag;
-                if (mutableContent == false)
-                {
-                    flag = 0;
-                }
-                else
-                {
-                    flag = 1;
-                }
-
-                MutableContent = flag;
+                MutableContent = mutableContent ? 1 : 0;
             }
 
             public bool HasValidBadge()

@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using TorsaRel.Welnorex.Sdk.Utils.Notification.Server;
+using TorsaRel.Welnorex.Sdk.Utils.Notification.Server.Constants;
 using TorsaRel.Welnorex.Sdk.Utils.Notification.Server.Exceptions;
 
 namespace Alerts
@@ -66,9 +67,7 @@ namespace Alerts
 				SendResult message = await client.SendNotificationAsync(payload, device.DeviceToken, null, timeout, 10, false).ConfigureAwait(false);
 				if (message.IsSuccess == false)
 				{
-					var errorCode = -5411;
-					var reason = message.Body.Reason;
-					throw new NotificationSDKServerException(errorCode, reason.ToString());
+					throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.NOTIFICATION_PROVIDER_IOS_ERROR, message.Body.Reason.ToString());
 				}
 			}
 
@@ -94,7 +93,7 @@ namespace Alerts
 		{
 			if (credentials == null)
 			{
-				throw new NotificationSDKServerException(-5404);
+				throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.CREDENTIALS_NULL);
 			}
 
 			if (File.Exists(credentials.IOSP8CertificatePath) == false ||
@@ -102,7 +101,7 @@ namespace Alerts
 				String.IsNullOrEmpty(credentials.IOSTeamID) ||
 				String.IsNullOrEmpty(credentials.IOSBundleID))
 			{
-				throw new NotificationSDKServerException(-5406);
+				throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.CREDENTIALS_IOS_INVALID);
 			}
 		}
 
@@ -120,7 +119,7 @@ namespace Alerts
 				return;
 			}
 
-			throw new NotificationSDKServerException(-5403);
+			throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.ZENMEREX_NOTIFICATION_IDENTIFIER_INVALID);
 		}
 
 		/// <summary>
@@ -129,9 +128,9 @@ namespace Alerts
 		/// <param name="notification">The notification.</param>
 		private static void CheckPayloadSize(Notification notification)
 		{
-			if (ComputePayloadSize(notification) > 2048)
+			if (ComputePayloadSize(notification) > NotificationSDKServer.MAX_PAYLOAD_LENGTH_IOS)
 			{
-				throw new NotificationSDKServerException(-5422);
+				throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.NOTIFICATION_IOS_DATA_TOO_LONG);
 			}
 		}
 	}

@@ -8,6 +8,7 @@ using FirebaseAdmin;
 using FirebaseAdmin.Messaging;
 using Google.Apis.Auth.OAuth2;
 using TorsaRel.Welnorex.Sdk.Utils.Notification.Server;
+using TorsaRel.Welnorex.Sdk.Utils.Notification.Server.Constants;
 using TorsaRel.Welnorex.Sdk.Utils.Notification.Server.Exceptions;
 using Notification = TorsaRel.Welnorex.Sdk.Utils.Notification.Server.Notification;
 
@@ -80,7 +81,7 @@ namespace Alerts
 				byte[] keyBytes = Encoding.UTF8.GetBytes(entry.Key);
 				length += keyBytes.Length;
 
-				byte[] valueBytes = Encoding.UTF8.GetBytes(entry.Value.ToString());
+				byte[] valueBytes = Encoding.UTF8.GetBytes(entry.Value);
 				length += valueBytes.Length;
 			}
 
@@ -97,14 +98,14 @@ namespace Alerts
 		{
 			var data = new Dictionary<string, string>
 			{
-				["title"] = notification.Title,
-				["subject"] = notification.Subject,
-				["zenmerexPayload"] = notification.Content
+				[TitleKey] = notification.Title,
+				[SubjectKey] = notification.Subject,
+				[PayloadKey] = notification.Content
 			};
 
 			if (notification.AndroidHeadsUp)
 			{
-				data["headsUp"] = "1";
+				data[HeadsUpKey] = "1";
 			}
 
 			var message = new Message
@@ -131,9 +132,9 @@ namespace Alerts
 				message = CreateMessage(notification, device.RegistrationToken)
 			};
 
-			if (GetMessageLength(context.message) > 4096)
+			if (GetMessageLength(context.message) > NotificationSDKServer.MAX_PAYLOAD_LENGTH_ANDROID)
 			{
-				throw new NotificationSDKServerException(-5421);
+				throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.NOTIFICATION_ANDROID_DATA_TOO_LONG);
 			}
 
 			return context.SendAsync;
@@ -147,7 +148,7 @@ namespace Alerts
 		{
 			if (credentials == null)
 			{
-				throw new NotificationSDKServerException(-5404);
+				throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.CREDENTIALS_NULL);
 			}
 
 			// 1: at least one form of the service account is required
@@ -155,7 +156,7 @@ namespace Alerts
 				credentials.AndroidFirebaseServiceAccountJsonStream == null &&
 				credentials.AndroidFirebaseServiceAccountJsonBytes == null)
 			{
-				throw new NotificationSDKServerException(-5405);
+				throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.CREDENTIALS_ANDROID_INVALID);
 			}
 
 			// 2.A: check the service account is a file
@@ -163,16 +164,16 @@ namespace Alerts
 			{
 				if (File.Exists(credentials.AndroidFirebaseServiceAccountJson) == false)
 				{
-					throw new NotificationSDKServerException(-5405);
+					throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.CREDENTIALS_ANDROID_INVALID);
 				}
 
 				try
 				{
-					var google = GoogleCredential.FromFile(credentials.AndroidFirebaseServiceAccountJson);
+					GoogleCredential.FromFile(credentials.AndroidFirebaseServiceAccountJson);
 				}
 				catch (Exception ex)
 				{
-					throw new NotificationSDKServerException(-5405, ex);
+					throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.CREDENTIALS_ANDROID_INVALID, ex);
 				}
 			}
 
@@ -187,12 +188,12 @@ namespace Alerts
 						credentials.AndroidFirebaseServiceAccountJsonStream.Seek(0, SeekOrigin.Begin);
 
 						teeStream.Seek(0, SeekOrigin.Begin);
-						var google = GoogleCredential.FromStream(teeStream);
+						GoogleCredential.FromStream(teeStream);
 					}
 				}
 				catch (Exception ex)
 				{
-					throw new NotificationSDKServerException(-5405, ex);
+					throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.CREDENTIALS_ANDROID_INVALID, ex);
 				}
 			}
 
@@ -202,11 +203,11 @@ namespace Alerts
 				try
 				{
 					var json = Encoding.Unicode.GetString(credentials.AndroidFirebaseServiceAccountJsonBytes);
-					var credential = GoogleCredential.FromJson(json);
+					GoogleCredential.FromJson(json);
 				}
 				catch (Exception ex)
 				{
-					throw new NotificationSDKServerException(-5405, ex);
+					throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.CREDENTIALS_ANDROID_INVALID, ex);
 				}
 			}
 		}
@@ -231,7 +232,7 @@ namespace Alerts
 				}
 				catch (FirebaseMessagingException ex)
 				{
-					throw new NotificationSDKServerException(-5410, ex);
+					throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.NOTIFICATION_PROVIDER_ANDROID_ERROR, ex);
 				}
 				catch (NotificationSDKServerException)
 				{
@@ -239,11 +240,11 @@ namespace Alerts
 				}
 				catch (TaskCanceledException ex)
 				{
-					throw new NotificationSDKServerException(-5400, ex);
+					throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.INTERNAL_ERROR, ex);
 				}
 				catch(Exception ex)
 				{
-					throw new NotificationSDKServerException(-5400, ex);
+					throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.INTERNAL_ERROR, ex);
 				}
 			}
 		}

@@ -55,15 +55,15 @@ namespace Alerts
          byte r;
          if (digit >= 'a')
          {
-            r = (byte)(digit - 0x61 + 0xA);
+            r = (byte)(digit - 'a' + 10);
          }
          else if (digit >= 'A')
          {
-            r = (byte)(digit - 0x41 + 0xA);
+            r = (byte)(digit - 'A' + 10);
          }
          else
          {
-            r = (byte)(digit - 0x30);
+            r = (byte)(digit - '0');
          }
 
          return r;

@@ -1,3 +1,4 @@
+using TorsaRel.Welnorex.Sdk.Utils.Notification.Server.Constants;
 using TorsaRel.Welnorex.Sdk.Utils.Notification.Server.Exceptions;
 using System;
 using System.Text;
@@ -33,17 +34,17 @@ namespace Alerts
             {
                 if (string.IsNullOrEmpty(hexString))
                 {
-                    throw new NotificationSDKServerException(-5402);
+                    throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.ZENMEREX_NOTIFICATION_IDENTIFIER_NULL);
                 }
 
                 if (!HexCodec.IsHexString(hexString))
                 {
-                    throw new NotificationSDKServerException(-5401);
+                    throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.ZENMEREX_NOTIFICATION_IDENTIFIER_INCORRECT_FORMAT);
                 }
 
                 if (hexString.Length % 2 != 0)
                 {
-                    throw new NotificationSDKServerException(-5401);
+                    throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.ZENMEREX_NOTIFICATION_IDENTIFIER_INCORRECT_FORMAT);
                 }
 
                 var data = HexCodec.FromHexString(hexString);
@@ -52,20 +53,20 @@ namespace Alerts
                 var offset = 0;
                 if (data[offset++] != VERSION)
                 {
-                    throw new NotificationSDKServerException(-5403);
+                    throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.ZENMEREX_NOTIFICATION_IDENTIFIER_INVALID);
                 }
                 while (offset < length)
                 {
                     var tag = data[offset++];
                     if (offset + 2 > length)
                     {
-                        throw new NotificationSDKServerException(-5403);
+                        throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.ZENMEREX_NOTIFICATION_IDENTIFIER_INVALID);
                     }
                     var size = (ushort)(((data[offset] << 8) & 0xff00) | (data[offset + 1] & 0xff));
                     offset += 2;
                     if (size == 0 || size + offset > length)
                     {
-                        throw new NotificationSDKServerException(-5403);
+                        throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.ZENMEREX_NOTIFICATION_IDENTIFIER_INVALID);
                     }
                     switch (tag)
                     {
@@ -76,7 +77,7 @@ namespace Alerts
                             }
                             else
                             {
-                                throw new NotificationSDKServerException(-5403);
+                                throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.ZENMEREX_NOTIFICATION_IDENTIFIER_INVALID);
                             }
                             break;
                         case TAG_DEVICE_TOKEN:
@@ -87,7 +88,7 @@ namespace Alerts
                             RegistrationToken = Encoding.UTF8.GetString(data, offset, size);
                             break;
                         default:
-                            throw new NotificationSDKServerException(-5403);
+                            throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.ZENMEREX_NOTIFICATION_IDENTIFIER_INVALID);
                     }
                     offset += size;
                 }
@@ -96,13 +97,13 @@ namespace Alerts
 
                 rawValue = hexString;
             }
-            catch (NotificationSDKServerException f)
+            catch (NotificationSDKServerException)
             {
-                throw f;
+                throw;
             }
             catch (Exception)
             {
-                throw new NotificationSDKServerException(-5403);
+                throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.ZENMEREX_NOTIFICATION_IDENTIFIER_INVALID);
             }
         }
 
@@ -113,23 +114,22 @@ namespace Alerts
 
         private void Validate()
         {
-            var currentKind = Kind;
-            switch (currentKind)
+            switch (Kind)
             {
                 case 1:
                     if (DeviceToken != null || RegistrationToken == null)
                     {
-                        throw new NotificationSDKServerException(-5403);
+                        throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.ZENMEREX_NOTIFICATION_IDENTIFIER_INVALID);
                     }
                     break;
                 case 2:
                     if (DeviceToken == null || RegistrationToken != null)
                     {
-                        throw new NotificationSDKServerException(-5403);
+                        throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.ZENMEREX_NOTIFICATION_IDENTIFIER_INVALID);
                     }
                     break;
                 default:
-                    throw new NotificationSDKServerException(-5403);
+                    throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.ZENMEREX_NOTIFICATION_IDENTIFIER_INVALID);
             }
         }
 

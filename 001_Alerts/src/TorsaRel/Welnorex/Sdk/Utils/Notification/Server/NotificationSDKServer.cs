@@ -184,7 +184,7 @@ namespace TorsaRel.Welnorex.Sdk.Utils.Notification.Server
 
             if (settings.ThreadTimeout <= 0 || settings.ThreadMaxNumber <= 0 || settings.ConnectionTimeout <= 0)
             {
-                throw new NotificationSDKServerException(-5409);
+                throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.SETTINGS_INVALID);
             }
 
             threadSemaphore = new SemaphoreSlim(settings.ThreadMaxNumber, settings.ThreadMaxNumber);
@@ -227,7 +227,7 @@ namespace TorsaRel.Welnorex.Sdk.Utils.Notification.Server
             {
                 if (terminated)
                 {
-                    throw new NotificationSDKServerException(-5425);
+                    throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.CALL_ON_TERMINATED_INSTANCE);
                 }
 
                 NotificationIdentifier identifier = NotificationIdentifier.Parse(zenmerexNotificationIdentifier);
@@ -241,7 +241,7 @@ namespace TorsaRel.Welnorex.Sdk.Utils.Notification.Server
                         toSend = notificationSenderIOSHttp2.PrepareSend(identifier, notification);
                         break;
                     default:
-                        throw new NotificationSDKServerException(-5403);
+                        throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.ZENMEREX_NOTIFICATION_IDENTIFIER_INVALID);
                 }
             }
             catch (NotificationSDKServerException)
@@ -250,7 +250,7 @@ namespace TorsaRel.Welnorex.Sdk.Utils.Notification.Server
             }
             catch (Exception e)
             {
-                throw new NotificationSDKServerException(-5400, e);
+                throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.INTERNAL_ERROR, e);
             }
 
             return SendWithThreadMaxNumber(toSend);
@@ -348,27 +348,27 @@ namespace TorsaRel.Welnorex.Sdk.Utils.Notification.Server
         {
             if (notification == null)
             {
-                throw new NotificationSDKServerException(-5414);
+                throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.NOTIFICATION_NULL);
             }
 
             if (notification.Title == null)
             {
-                throw new NotificationSDKServerException(-5415);
+                throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.NOTIFICATION_TITLE_NULL);
             }
 
             if (platformName == NotificationSDKServerPlatformNames.IOS && notification.Title.Contains('\n'))
             {
-                throw new NotificationSDKServerException(-5416);
+                throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.NOTIFICATION_IOS_TITLE_CHARACTER_INVALID);
             }
 
             if (notification.Subject == null)
             {
-                throw new NotificationSDKServerException(-5417);
+                throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.NOTIFICATION_SUBJECT_NULL);
             }
 
             if (notification.Content == null)
             {
-                throw new NotificationSDKServerException(-5418);
+                throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.NOTIFICATION_CONTENT_NULL);
             }
         }
 
@@ -409,7 +409,7 @@ namespace TorsaRel.Welnorex.Sdk.Utils.Notification.Server
             }
             catch(Exception e)
             {
-                FireSendNotificationError(communication, new NotificationSDKServerException(-5400, e));
+                FireSendNotificationError(communication, new NotificationSDKServerException(NotificationSDKServerErrorCodes.INTERNAL_ERROR, e));
             }
         }
 
@@ -420,7 +420,7 @@ namespace TorsaRel.Welnorex.Sdk.Utils.Notification.Server
         {
             if (terminated)
             {
-                throw new NotificationSDKServerException(-5425);
+                throw new NotificationSDKServerException(NotificationSDKServerErrorCodes.CALL_ON_TERMINATED_INSTANCE);
             }
 
             terminated = true;
