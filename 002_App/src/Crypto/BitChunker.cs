@@ -28,10 +28,10 @@ namespace Crypto
             }
             var eccPerBlock = eccLength/blocks.Count;
             var result = new List<short[]>();
-            var encoder = new ConstantProvider((short) eccPerBlock);
+            var encoder = new ErrorCorrectionEncoder((short) eccPerBlock);
             for (var index = 0; index < blocks.Count; index++)
             {
-                var encoded = encoder.el(blocks[index]);
+                var encoded = encoder.Encode(blocks[index]);
                 result.Add(encoded);
             }
             return result;
@@ -81,14 +81,14 @@ namespace Crypto
         /// Blocks are joined in list order, so at least one block is required; the first block must
         /// come first, matching the split order.
         /// </summary>
-        public static short[] ConcatAndEncode(List<short[]> blocks, bool by, bool @do, short @if)
+        public static short[] ConcatAndEncode(List<short[]> blocks, bool setMarker, bool remove2DBarcode, short imageHeight)
         {
             var joined = blocks[0];
             for (var index = 1; index < blocks.Count; index++)
             {
                 joined = ArrayUtil.Concat<short>(joined, blocks[index]);
             }
-            return ImageScrambler.Scramble(SplitIntoSymbols(joined), by, @do, @if);
+            return ImageScrambler.Scramble(SplitIntoSymbols(joined), setMarker, remove2DBarcode, imageHeight);
         }
 
         /// <summary>

@@ -7,11 +7,11 @@ namespace Crypto
 {
     /// <summary>
     /// Builds a colour matrix image from a hex string, with layout chosen by the given
-    /// ISegmentEncoder.
+    /// IGartezoGenerator.
     /// </summary>
     internal static class GartezoImageGenerator
     {
-        public static GartezoImageResponse GenerateGartezoImage(ISegmentEncoder gartezoGenerator, int squareSize, string inputValue, bool onPaper)
+        public static GartezoImageResponse GenerateGartezoImage(IGartezoGenerator gartezoGenerator, int squareSize, string inputValue, bool onPaper)
         {
             // Runs outside the try so validation codes are thrown directly rather than wrapped as
             // -5001.
@@ -76,7 +76,7 @@ namespace Crypto
             return Crc24.AppendChecksum(BitPacking.BytesToBools(result.Data));
         }
 
-        private static void Validate(ISegmentEncoder gartezoGenerator, int squareSize, string inputValue)
+        private static void Validate(IGartezoGenerator gartezoGenerator, int squareSize, string inputValue)
         {
             if (string.IsNullOrEmpty(inputValue))
             {

@@ -11,7 +11,7 @@ namespace Crypto
 		/// <summary>
 		/// Method that rearranges the given bits into the image layout and sets the marker cells.
 		/// </summary>
-		public static short[] Scramble(short[] Rand_outBinA, bool setMarker, bool remove2DBarcode, short imageHeight)
+		public static short[] Scramble(short[] codewords, bool setMarker, bool remove2DBarcode, short imageHeight)
 		{
 			// Used for logic below
 			var numberOfColumns = (short)((imageHeight + 1) / 2);
@@ -97,9 +97,9 @@ namespace Crypto
 			var after2 = ((evenOut - before) - after1 * 3) / 9 % 3;
 			var after3 = (((evenOut - before) - after1 * 3) - after2 * 9) / 27 % 3;
 
-			var Rand_outBin = new short[Rand_outBinA.Length + 57];
+			var pattern = new short[codewords.Length + 57];
 
-			var im = new short[][]
+			var markers = new short[][]
 			{
 				new short[]
 				{
@@ -149,9 +149,9 @@ namespace Crypto
 			};
 
 			// Set missing bits
-			for (var j = 0; j < im.Length; j++)
+			for (var j = 0; j < markers.Length; j++)
 			{
-				Rand_outBin[im[j][0]] = im[j][1];
+				pattern[markers[j][0]] = markers[j][1];
 			}
 
 			var position = 0;
@@ -161,7 +161,7 @@ namespace Crypto
 			for (var j = 0; j < newLayout.Length; j++)
 			{
 				position += newLayout[j][0];
-				Array.Copy(Rand_outBinA, indexInFirst, Rand_outBin, position, newLayout[j][1]);
+				Array.Copy(codewords, indexInFirst, pattern, position, newLayout[j][1]);
 				position += newLayout[j][1];
 				indexInFirst += newLayout[j][1];
 			}
@@ -169,15 +169,15 @@ namespace Crypto
 			// Remove to 2D barcode
 			if (setMarker)
 			{
-				Rand_outBin[(imageHeight - 3)] = 3;
+				pattern[(imageHeight - 3)] = 3;
 			}
 
 			if (!remove2DBarcode)
 			{
-				Rand_outBin[Rand_outBin.Length - 3] = 3;
+				pattern[pattern.Length - 3] = 3;
 			}
 
-			return Rand_outBin;
+			return pattern;
 		}
 		#endregion
 	}

@@ -6,7 +6,7 @@ namespace Crypto
     /// Encoder for inputs up to 535 bytes using a two-byte length prefix; the grid grows with
     /// message length.
     /// </summary>
-    internal class LongGartezoGenerator : ISegmentEncoder
+    internal class LongGartezoGenerator : IGartezoGenerator
     {
         public bool LengthInTwoBytes => true;
 

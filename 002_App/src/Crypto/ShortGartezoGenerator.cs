@@ -5,7 +5,7 @@ namespace Crypto
     /// <summary>
     /// Encoder for inputs up to 100 bytes using a single length byte and a 25-square-per-side grid.
     /// </summary>
-    internal class ShortGartezoGenerator : ISegmentEncoder
+    internal class ShortGartezoGenerator : IGartezoGenerator
     {
         public bool LengthInTwoBytes => false;
 

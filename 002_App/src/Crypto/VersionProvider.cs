@@ -6,7 +6,7 @@ namespace Crypto
     /// </summary>
     internal static class VersionProvider
     {
-        public static string gp(int id)
+        public static string GetString(int id)
         {
             return null;
         }

@@ -40,7 +40,7 @@ namespace App.Compression
 			short[] array = default(short[]);
 			for (int u = 0; u < blocks.Count; u++)
 			{
-				array = encoder.el(blocks[u]);
+				array = encoder.Encode(blocks[u]);
 				list.Add(array);
 			}
 			return list;
@@ -94,7 +94,7 @@ namespace App.Compression
 			}
 		}
 
-		public static short[] BuildCodeword(List<short[]> blocks, bool firstFlag, bool secondFlag, short mode)
+		public static short[] BuildCodeword(List<short[]> blocks, bool setMarker, bool remove2DBarcode, short size)
 		{
 			// Starts from the first block, so an empty list throws on this index; later blocks are
 			// appended in order.
@@ -107,7 +107,7 @@ namespace App.Compression
 				}
 				array = ArrayHelpers.Concat(array, blocks[num]);
 			}
-			return FramePatternBuilder.BuildPattern(ExpandToPairs(array), firstFlag, secondFlag, mode);
+			return FramePatternBuilder.BuildPattern(ExpandToPairs(array), setMarker, remove2DBarcode, size);
 		}
 
 		private static short[] ExpandToPairs(short[] symbols)

@@ -4,7 +4,7 @@ namespace App.Compression
 {
 	internal static class FramePatternBuilder
 	{
-		public static short[] BuildPattern(short[] codewords, bool hasOne, bool isBounded, short size)
+		public static short[] BuildPattern(short[] codewords, bool setMarker, bool remove2DBarcode, short size)
 		{
 			short half = (short)((size + 1) / 2);
 			short rest = (short)(size - half);
@@ -158,11 +158,11 @@ namespace App.Compression
 				source += segments[i][1];
 				target += segments[i][1];
 			}
-			if (hasOne)
+			if (setMarker)
 			{
 				pattern[size - 3] = 3;
 			}
-			if (!isBounded)
+			if (!remove2DBarcode)
 			{
 				pattern[pattern.Length - 3] = 3;
 			}

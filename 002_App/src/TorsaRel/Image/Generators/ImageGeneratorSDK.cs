@@ -8,7 +8,7 @@ namespace TorsaRel.Image.Generators {
     /// ImageGeneratorSDKException is rethrown as ImageGeneratorSDKException with code -5000.
     /// </summary>
     public class ImageGeneratorSDK : IImageGeneratorSDK {
-        public string VERSION => Crypto.VersionProvider.gp(10401);
+        public string VERSION => Crypto.VersionProvider.GetString(10401);
 
         /// <summary>
         /// Defaults onPaper to true.
@@ -42,11 +42,11 @@ namespace TorsaRel.Image.Generators {
         }
 
         /// <summary>
-        /// The encoder is chosen by the caller; this only adds the shared error wrapping.
+        /// The generator is chosen by the caller; this only adds the shared error wrapping.
         /// </summary>
-        private static GartezoImageResponse GenerateImage(Crypto.ISegmentEncoder encoder, int squareSize, string inputValue, bool onPaper) {
+        private static GartezoImageResponse GenerateImage(Crypto.IGartezoGenerator gartezoGenerator, int squareSize, string inputValue, bool onPaper) {
             try {
-                return Crypto.GartezoImageGenerator.GenerateGartezoImage(encoder, squareSize, inputValue, onPaper);
+                return Crypto.GartezoImageGenerator.GenerateGartezoImage(gartezoGenerator, squareSize, inputValue, onPaper);
             } catch (ImageGeneratorSDKException) {
                 throw;
             } catch (Exception e) {

@@ -4,7 +4,7 @@ namespace Crypto
     /// One family of Gartezo layouts: its input length limit, the width of its length prefix and
     /// the layout chosen for a message length.
     /// </summary>
-    internal interface ISegmentEncoder
+    internal interface IGartezoGenerator
     {
         bool LengthInTwoBytes { get; }
         GartezoParams GetImageParams(int messageLength);
