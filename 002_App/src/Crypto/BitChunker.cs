@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TorsaRel.Image.Exceptions;
+using ImageGeneratorSDKErrorCodes = Zenmerex.Image.Exceptions.ImageGeneratorSDKErrorCodes;
 
 namespace Crypto
 {
@@ -24,7 +25,7 @@ namespace Crypto
             // evenly by the block count or error -5000 is thrown.
             if (eccLength%blocks.Count != 0)
             {
-                throw new ImageGeneratorSDKException(-5000);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR);
             }
             var eccPerBlock = eccLength/blocks.Count;
             var result = new List<short[]>();

@@ -4,6 +4,7 @@ namespace Crypto
 	using System;
 	using System.Text;
 	using System.Linq;
+	using ImageGeneratorSDKErrorCodes = Zenmerex.Image.Exceptions.ImageGeneratorSDKErrorCodes;
 
 	/// <summary>
 	/// Universal methods can be used to generate images. 
@@ -26,7 +27,7 @@ namespace Crypto
 
 			if (bitArray.Length > 31)
 			{
-				throw new TorsaRel.Image.Exceptions.ImageGeneratorSDKException(-5000);
+				throw new TorsaRel.Image.Exceptions.ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR);
 			}
 
 			for (int i = bitArray.Length - 1; i >= 0; i--)

@@ -2,6 +2,8 @@ using TorsaRel.Image.Exceptions;
 using TorsaRel.Image.Generators;
 using System;
 using System.Collections.Generic;
+using ImageGeneratorSDKErrorCodes = Zenmerex.Image.Exceptions.ImageGeneratorSDKErrorCodes;
+using ImageGeneratorSDKConstants = Zenmerex.Image.Generators.ImageGeneratorSDKConstants;
 
 namespace Crypto
 {
@@ -31,7 +33,7 @@ namespace Crypto
             }
             catch (Exception ex)
             {
-                throw new ImageGeneratorSDKException(-5001, ex);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.CRONTOSIGN_GENERATION_ERROR, ex);
             }
         }
 
@@ -70,7 +72,7 @@ namespace Crypto
             // Also true when ErrorCode is null, so a missing code counts as failure.
             if (errorCode != 0)
             {
-                throw new ImageGeneratorSDKException(-5001);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.CRONTOSIGN_GENERATION_ERROR);
             }
 
             return Crc24.AppendChecksum(BitPacking.BytesToBools(result.Data));
@@ -80,7 +82,7 @@ namespace Crypto
         {
             if (string.IsNullOrEmpty(inputValue))
             {
-                throw new ImageGeneratorSDKException(-5004);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_EMPTY);
             }
             // The length limit is checked before the hex check, so an over-long non-hex string
             // yields -5005.
@@ -88,9 +90,9 @@ namespace Crypto
 
             CheckIfInputIsValidHex(inputValue);
 
-            if (squareSize < 1 || squareSize > 80)
+            if (squareSize < ImageGeneratorSDKConstants.CRONTOSIGN_MIN_SQUARE_SIZE || squareSize > ImageGeneratorSDKConstants.CRONTOSIGN_MAX_SQUARE_SIZE)
             {
-                throw new ImageGeneratorSDKException(-5003);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.CRONTOSIGN_SQUARE_SIZE_INVALID_VALUE);
             }
         }
 
@@ -98,13 +100,13 @@ namespace Crypto
         {
             if (!HexCodec.IsHexString(inputValue))
             {
-                throw new ImageGeneratorSDKException(-5006);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_NOT_HEXA);
             }
 
             // An odd digit count cannot form whole bytes.
             if (inputValue.Length % 2 != 0)
             {
-                throw new ImageGeneratorSDKException(-5007);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_NOT_EVEN);
             }
         }
     }

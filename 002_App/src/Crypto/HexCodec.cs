@@ -2,6 +2,7 @@ namespace Crypto
 {
 	using System;
 	using System.Linq;
+	using ImageGeneratorSDKErrorCodes = Zenmerex.Image.Exceptions.ImageGeneratorSDKErrorCodes;
 
 	/// <summary>
 	/// Static methods for common type conversions that convert from hex to other encoding, as well as decryption.
@@ -45,13 +46,13 @@ namespace Crypto
 		{
 			if (hexString == null)
 			{
-				throw new TorsaRel.Image.Exceptions.ImageGeneratorSDKException(-5004);
+				throw new TorsaRel.Image.Exceptions.ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_EMPTY);
 			}
 
 			int length = hexString.Length / 2;
 			if (bytes == null || (bytes.Length < length + offset))
 			{
-				throw new TorsaRel.Image.Exceptions.ImageGeneratorSDKException(-5000);
+				throw new TorsaRel.Image.Exceptions.ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR);
 			}
 
 			for (int i = 0; i < length; i++)
@@ -81,7 +82,7 @@ namespace Crypto
 		{
 			if (challengeRaw == null)
 			{
-				return new CryptoResult(-5000);
+				return new CryptoResult(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR);
 			}
 			try
 			{

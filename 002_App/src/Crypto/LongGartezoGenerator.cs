@@ -1,4 +1,6 @@
 using TorsaRel.Image.Exceptions;
+using ImageGeneratorSDKErrorCodes = Zenmerex.Image.Exceptions.ImageGeneratorSDKErrorCodes;
+using ImageGeneratorSDKConstants = Zenmerex.Image.Generators.ImageGeneratorSDKConstants;
 
 namespace Crypto
 {
@@ -55,8 +57,8 @@ namespace Crypto
         public void ValidateInputValueLength(string inputValue)
         {
             // 1070 hex characters, that is 535 bytes.
-            if (inputValue.Length > (1070))
-                throw new ImageGeneratorSDKException(-5005);
+            if (inputValue.Length > ImageGeneratorSDKConstants.DYNAMIC_GARTEZO_IMAGE_MAX_INPUT_VALUE_LENGTH)
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_TOO_LONG);
         }
     }
 }

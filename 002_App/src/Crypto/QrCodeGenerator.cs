@@ -9,6 +9,8 @@ using ZXing;
 using ZXing.Common;
 using ZXing.QrCode;
 using ZXing.QrCode.Internal;
+using ImageGeneratorSDKErrorCodes = Zenmerex.Image.Exceptions.ImageGeneratorSDKErrorCodes;
+using ImageGeneratorSDKConstants = Zenmerex.Image.Generators.ImageGeneratorSDKConstants;
 
 namespace Crypto
 {
@@ -36,7 +38,7 @@ namespace Crypto
             }
             catch (Exception ex)
             {
-                throw new ImageGeneratorSDKException(-5000, ex);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR, ex);
             }
         }
 
@@ -56,7 +58,7 @@ namespace Crypto
             }
             catch (WriterException weEx)
             {
-                throw new ImageGeneratorSDKException(-5002, weEx);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_IMAGE_SIZE_INVALID_VALUE, weEx);
             }
         }
 
@@ -67,21 +69,21 @@ namespace Crypto
             int max = GetMaxCharsAllowed(inputValue, errorCorrectionLevel);
             if (inputValue.Length > max)
             {
-                throw new ImageGeneratorSDKException(-5002);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_IMAGE_SIZE_INVALID_VALUE);
             }
 
             switch (errorCorrectionLevel)
             {
-                case 1:
+                case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_LOW:
                     return new KeyValuePair<EncodeHintType, object>(EncodeHintType.ERROR_CORRECTION, ErrorCorrectionLevel.L);
-                case 2:
+                case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_MIDDLE:
                     return new KeyValuePair<EncodeHintType, object>(EncodeHintType.ERROR_CORRECTION, ErrorCorrectionLevel.M);
-                case 3:
+                case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_QUALITY:
                     return new KeyValuePair<EncodeHintType, object>(EncodeHintType.ERROR_CORRECTION, ErrorCorrectionLevel.Q);
-                case 4:
+                case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_HIGH:
                     return new KeyValuePair<EncodeHintType, object>(EncodeHintType.ERROR_CORRECTION, ErrorCorrectionLevel.H);
                 default:
-                    throw new ImageGeneratorSDKException(-5008);
+                    throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_ERROR_CORRECTION_LEVEL_INVALID_VALUE);
             }
         }
 
@@ -164,7 +166,7 @@ namespace Crypto
             }
             else
             {
-                throw new ImageGeneratorSDKException(-5000);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR);
             }
 
             return GetMaxCharsFromMode(mode, errorCorrectionLevel);
@@ -181,61 +183,61 @@ namespace Crypto
                 case EncodingMode.Numeric:
                     switch (errorCorrectionLevel)
                     {
-                        case 1:
-                            return 7089;
-                        case 2:
-                            return 5596;
-                        case 3:
-                            return 3993;
-                        case 4:
-                            return 3057;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_LOW:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_NUMERIC_LENGTH_LOW;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_MIDDLE:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_NUMERIC_LENGTH_MIDDLE;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_QUALITY:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_NUMERIC_LENGTH_QUALITY;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_HIGH:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_NUMERIC_LENGTH_HIGH;
                     }
                     break;
 
                 case EncodingMode.Alphanumeric:
                     switch (errorCorrectionLevel)
                     {
-                        case 1:
-                            return 4296;
-                        case 2:
-                            return 3391;
-                        case 3:
-                            return 2420;
-                        case 4:
-                            return 1852;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_LOW:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_ALPHANUMERIC_LENGTH_LOW;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_MIDDLE:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_ALPHANUMERIC_LENGTH_MIDDLE;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_QUALITY:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_ALPHANUMERIC_LENGTH_QUALITY;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_HIGH:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_ALPHANUMERIC_LENGTH_HIGH;
                     }
                     break;
 
                 case EncodingMode.ISO8859_1:
                     switch (errorCorrectionLevel)
                     {
-                        case 1:
-                            return 2953;
-                        case 2:
-                            return 2331;
-                        case 3:
-                            return 1663;
-                        case 4:
-                            return 1273;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_LOW:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_BYTE_LENGTH_LOW;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_MIDDLE:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_BYTE_LENGTH_MIDDLE;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_QUALITY:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_BYTE_LENGTH_QUALITY;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_HIGH:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_BYTE_LENGTH_HIGH;
                     }
                     break;
 
                 case EncodingMode.ShiftJISX0208:
                     switch (errorCorrectionLevel)
                     {
-                        case 1:
-                            return 1817;
-                        case 2:
-                            return 1435;
-                        case 3:
-                            return 1024;
-                        case 4:
-                            return 784;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_LOW:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_KANJI_LENGTH_LOW;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_MIDDLE:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_KANJI_LENGTH_MIDDLE;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_QUALITY:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_KANJI_LENGTH_QUALITY;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_HIGH:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_KANJI_LENGTH_HIGH;
                     }
                     break;
             }
 
-            throw new ImageGeneratorSDKException(-5008);
+            throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_ERROR_CORRECTION_LEVEL_INVALID_VALUE);
         }
 
         private static void Validate(int imageSize, string inputValue)
@@ -244,13 +246,13 @@ namespace Crypto
             // when the size is also bad.
             if (string.IsNullOrEmpty(inputValue))
             {
-                throw new ImageGeneratorSDKException(-5004);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_EMPTY);
             }
 
             // Pixel size of each side, accepted from 25 to 2800 inclusive.
-            if (imageSize < 25 || imageSize > 2800)
+            if (imageSize < ImageGeneratorSDKConstants.QRCODE_MIN_IMAGE_SIZE || imageSize > ImageGeneratorSDKConstants.QRCODE_MAX_IMAGE_SIZE)
             {
-                throw new ImageGeneratorSDKException(-5002);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_IMAGE_SIZE_INVALID_VALUE);
             }
         }
     }

@@ -1,4 +1,6 @@
 using TorsaRel.Image.Exceptions;
+using ImageGeneratorSDKErrorCodes = Zenmerex.Image.Exceptions.ImageGeneratorSDKErrorCodes;
+using ImageGeneratorSDKConstants = Zenmerex.Image.Generators.ImageGeneratorSDKConstants;
 
 namespace Crypto
 {
@@ -24,9 +26,9 @@ namespace Crypto
         public void ValidateInputValueLength(string inputValue)
         {
             // 200 hex characters, that is 100 bytes.
-            if (inputValue.Length > (200))
+            if (inputValue.Length > ImageGeneratorSDKConstants.CRONTOSIGN_MAX_INPUT_VALUE_LENGTH)
             {
-                throw new ImageGeneratorSDKException(-5005);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_TOO_LONG);
             }
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Text;
 using TorsaRel.Image.Exceptions;
+using ImageGeneratorSDKErrorCodes = Zenmerex.Image.Exceptions.ImageGeneratorSDKErrorCodes;
 
 namespace App.Compression
 {
@@ -11,7 +12,7 @@ namespace App.Compression
 		{
 			if (bits.Length > 31)
 			{
-				throw new ImageGeneratorSDKException(-5000);
+				throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR);
 			}
 			int result = 0;
 			int weight = 1;

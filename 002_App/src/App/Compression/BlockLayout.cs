@@ -8,6 +8,7 @@
 using System;
 using System.Collections.Generic;
 using TorsaRel.Image.Exceptions;
+using ImageGeneratorSDKErrorCodes = Zenmerex.Image.Exceptions.ImageGeneratorSDKErrorCodes;
 
 namespace App.Compression
 {
@@ -32,7 +33,7 @@ namespace App.Compression
 			// 20 over 2 blocks gives 10 each, while 20 over 3 throws.
 			if (eccLength % blocks.Count != 0)
 			{
-				throw new ImageGeneratorSDKException(-5000);
+				throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR);
 			}
 			int num = eccLength / blocks.Count;
 			List<short[]> list = new List<short[]>();

@@ -15,6 +15,8 @@ using ZXing.QrCode;
 using ZXing.QrCode.Internal;
 using TorsaRel.Image.Exceptions;
 using TorsaRel.Image.Generators;
+using ImageGeneratorSDKErrorCodes = Zenmerex.Image.Exceptions.ImageGeneratorSDKErrorCodes;
+using ImageGeneratorSDKConstants = Zenmerex.Image.Generators.ImageGeneratorSDKConstants;
 
 namespace App.Compression
 {
@@ -40,7 +42,7 @@ namespace App.Compression
             {
                 // Anything else, such as a ZXing or SkiaSharp exception, becomes -5000 with the
                 // original kept as Cause.
-                throw new ImageGeneratorSDKException(-5000, e);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR, e);
             }
         }
 
@@ -63,7 +65,7 @@ namespace App.Compression
             {
                 // Encoder failures, such as text that does not fit at the chosen level, are
                 // reported as -5002, the same code used for an out-of-range size.
-                throw new ImageGeneratorSDKException(-5002, e);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_IMAGE_SIZE_INVALID_VALUE, e);
             }
         }
 
@@ -72,25 +74,25 @@ namespace App.Compression
             // The limit depends on both the detected mode and the level, and an invalid level
             // already throws -5008 inside this lookup. Example: a 4000-character string taking the
             // digit branch at level 3 has limit 3993, so it fails with -5002.
-            var mode = GetModeInput(inputValue, errorCorrectionLevel);
-            if (inputValue.Length > mode)
+            var maxLength = GetModeInput(inputValue, errorCorrectionLevel);
+            if (inputValue.Length > maxLength)
             {
-                throw new ImageGeneratorSDKException(-5002);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_IMAGE_SIZE_INVALID_VALUE);
             }
 
             // Levels 1 to 4 map in order to ZXing's L, M, Q and H.
             switch (errorCorrectionLevel)
             {
-                case 1:
+                case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_LOW:
                     return new KeyValuePair<EncodeHintType, object>(EncodeHintType.ERROR_CORRECTION, ErrorCorrectionLevel.L);
-                case 2:
+                case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_MIDDLE:
                     return new KeyValuePair<EncodeHintType, object>(EncodeHintType.ERROR_CORRECTION, ErrorCorrectionLevel.M);
-                case 3:
+                case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_QUALITY:
                     return new KeyValuePair<EncodeHintType, object>(EncodeHintType.ERROR_CORRECTION, ErrorCorrectionLevel.Q);
-                case 4:
+                case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_HIGH:
                     return new KeyValuePair<EncodeHintType, object>(EncodeHintType.ERROR_CORRECTION, ErrorCorrectionLevel.H);
                 default:
-                    throw new ImageGeneratorSDKException(-5008);
+                    throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_ERROR_CORRECTION_LEVEL_INVALID_VALUE);
             }
         }
 
@@ -167,7 +169,7 @@ namespace App.Compression
             else
             {
                 // Text matching none of the patterns fails with the generic -5000.
-                throw new ImageGeneratorSDKException(-5000);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR);
             }
 
             return GetCharLimit(mode, errorCorrectionLevel);
@@ -184,61 +186,61 @@ namespace App.Compression
                 case QrEncodingMode.Numeric:
                     switch (errorCorrectionLevel)
                     {
-                        case 1:
-                            return 7089;
-                        case 2:
-                            return 5596;
-                        case 3:
-                            return 3993;
-                        case 4:
-                            return 3057;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_LOW:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_NUMERIC_LENGTH_LOW;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_MIDDLE:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_NUMERIC_LENGTH_MIDDLE;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_QUALITY:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_NUMERIC_LENGTH_QUALITY;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_HIGH:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_NUMERIC_LENGTH_HIGH;
                         default:
-                            throw new ImageGeneratorSDKException(-5008);
+                            throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_ERROR_CORRECTION_LEVEL_INVALID_VALUE);
                     }
                 case QrEncodingMode.Alphanumeric:
                     switch (errorCorrectionLevel)
                     {
-                        case 1:
-                            return 4296;
-                        case 2:
-                            return 3391;
-                        case 3:
-                            return 2420;
-                        case 4:
-                            return 1852;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_LOW:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_ALPHANUMERIC_LENGTH_LOW;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_MIDDLE:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_ALPHANUMERIC_LENGTH_MIDDLE;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_QUALITY:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_ALPHANUMERIC_LENGTH_QUALITY;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_HIGH:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_ALPHANUMERIC_LENGTH_HIGH;
                         default:
-                            throw new ImageGeneratorSDKException(-5008);
+                            throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_ERROR_CORRECTION_LEVEL_INVALID_VALUE);
                     }
                 case QrEncodingMode.ISO8859_1:
                     switch (errorCorrectionLevel)
                     {
-                        case 1:
-                            return 2953;
-                        case 2:
-                            return 2331;
-                        case 3:
-                            return 1663;
-                        case 4:
-                            return 1273;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_LOW:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_BYTE_LENGTH_LOW;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_MIDDLE:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_BYTE_LENGTH_MIDDLE;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_QUALITY:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_BYTE_LENGTH_QUALITY;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_HIGH:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_BYTE_LENGTH_HIGH;
                         default:
-                            throw new ImageGeneratorSDKException(-5008);
+                            throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_ERROR_CORRECTION_LEVEL_INVALID_VALUE);
                     }
                 case QrEncodingMode.ShiftJISX0208:
                     switch (errorCorrectionLevel)
                     {
-                        case 1:
-                            return 1817;
-                        case 2:
-                            return 1435;
-                        case 3:
-                            return 1024;
-                        case 4:
-                            return 784;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_LOW:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_KANJI_LENGTH_LOW;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_MIDDLE:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_KANJI_LENGTH_MIDDLE;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_QUALITY:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_KANJI_LENGTH_QUALITY;
+                        case ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_HIGH:
+                            return ImageGeneratorSDKConstants.QRCODE_MAX_KANJI_LENGTH_HIGH;
                         default:
-                            throw new ImageGeneratorSDKException(-5008);
+                            throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_ERROR_CORRECTION_LEVEL_INVALID_VALUE);
                     }
                 default:
-                    throw new ImageGeneratorSDKException(-5008);
+                    throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_ERROR_CORRECTION_LEVEL_INVALID_VALUE);
             }
         }
 
@@ -246,13 +248,13 @@ namespace App.Compression
         {
             if (string.IsNullOrEmpty(inputValue))
             {
-                throw new ImageGeneratorSDKException(-5004);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_EMPTY);
             }
 
             // Sizes from 25 to 2800 inclusive are accepted; anything else is reported as -5002.
-            if (imageSize < 25 || imageSize > 2800)
+            if (imageSize < ImageGeneratorSDKConstants.QRCODE_MIN_IMAGE_SIZE || imageSize > ImageGeneratorSDKConstants.QRCODE_MAX_IMAGE_SIZE)
             {
-                throw new ImageGeneratorSDKException(-5002);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_IMAGE_SIZE_INVALID_VALUE);
             }
         }
     }

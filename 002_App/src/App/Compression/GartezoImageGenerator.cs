@@ -11,6 +11,8 @@ using TorsaRel.Image.Exceptions;
 using TorsaRel.Image.Generators;
 using System;
 using System.Collections.Generic;
+using ImageGeneratorSDKErrorCodes = Zenmerex.Image.Exceptions.ImageGeneratorSDKErrorCodes;
+using ImageGeneratorSDKConstants = Zenmerex.Image.Generators.ImageGeneratorSDKConstants;
 
 namespace App.Compression
 {
@@ -37,7 +39,7 @@ namespace App.Compression
             }
             catch (Exception e)
             {
-                throw new ImageGeneratorSDKException(-5001, e);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.CRONTOSIGN_GENERATION_ERROR, e);
             }
         }
 
@@ -79,7 +81,7 @@ namespace App.Compression
             OperationResult encodeResult = HexCodec.EncryptSafe(inputValueInBytesWithLength);
             if (encodeResult.ErrorCode != 0)
             {
-                throw new ImageGeneratorSDKException(-5001);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.CRONTOSIGN_GENERATION_ERROR);
             }
             return Crc24.AppendChecksum(BitConverterHelper.BytesToBools(encodeResult.Data));
         }
@@ -88,15 +90,15 @@ namespace App.Compression
         {
             if (string.IsNullOrEmpty(inputValue))
             {
-                throw new ImageGeneratorSDKException(-5004);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_EMPTY);
             }
 
             gartezoGenerator.ValidateInputValueLength(inputValue);
             ValidateHexValue(inputValue);
 
-            if (squareSize < 1 || squareSize > 80)
+            if (squareSize < ImageGeneratorSDKConstants.CRONTOSIGN_MIN_SQUARE_SIZE || squareSize > ImageGeneratorSDKConstants.CRONTOSIGN_MAX_SQUARE_SIZE)
             {
-                throw new ImageGeneratorSDKException(-5003);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.CRONTOSIGN_SQUARE_SIZE_INVALID_VALUE);
             }
         }
 
@@ -104,12 +106,12 @@ namespace App.Compression
         {
             if (!HexCodec.IsHexString(inputValue))
             {
-                throw new ImageGeneratorSDKException(-5006);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_NOT_HEXA);
             }
 
             if (inputValue.Length % 2 != 0)
             {
-                throw new ImageGeneratorSDKException(-5007);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_NOT_EVEN);
             }
         }
     }

@@ -1,4 +1,5 @@
 using TorsaRel.Image.Exceptions;
+using ImageGeneratorSDKErrorCodes = Zenmerex.Image.Exceptions.ImageGeneratorSDKErrorCodes;
 
 namespace App.Compression
 {
@@ -10,12 +11,12 @@ namespace App.Compression
 		{
 			if (hex == null)
 			{
-				throw new ImageGeneratorSDKException(-5004);
+				throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_EMPTY);
 			}
 			int length = hex.Length / 2;
 			if (bytes == null || bytes.Length < length + offset)
 			{
-				throw new ImageGeneratorSDKException(-5000);
+				throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR);
 			}
 			for (int i = 0; i < length; i++)
 			{
@@ -77,7 +78,7 @@ namespace App.Compression
 		{
 			if (cipher == null)
 			{
-				return new OperationResult(-5000);
+				return new OperationResult(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR);
 			}
 			try
 			{

@@ -3,6 +3,8 @@
  * prefix, using a larger grid as the byte count grows.
  */
 using TorsaRel.Image.Exceptions;
+using ImageGeneratorSDKErrorCodes = Zenmerex.Image.Exceptions.ImageGeneratorSDKErrorCodes;
+using ImageGeneratorSDKConstants = Zenmerex.Image.Generators.ImageGeneratorSDKConstants;
 
 namespace App.Compression
 {
@@ -55,9 +57,9 @@ namespace App.Compression
 
         public void ValidateInputValueLength(string inputValue)
         {
-            if (inputValue.Length > 1070)
+            if (inputValue.Length > ImageGeneratorSDKConstants.DYNAMIC_GARTEZO_IMAGE_MAX_INPUT_VALUE_LENGTH)
             {
-                throw new ImageGeneratorSDKException(-5005);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_TOO_LONG);
             }
         }
     }

@@ -3,6 +3,8 @@
  * characters.
  */
 using TorsaRel.Image.Exceptions;
+using ImageGeneratorSDKErrorCodes = Zenmerex.Image.Exceptions.ImageGeneratorSDKErrorCodes;
+using ImageGeneratorSDKConstants = Zenmerex.Image.Generators.ImageGeneratorSDKConstants;
 
 namespace App.Compression
 {
@@ -28,9 +30,9 @@ namespace App.Compression
 
         public void ValidateInputValueLength(string inputValue)
         {
-            if (inputValue.Length > 200)
+            if (inputValue.Length > ImageGeneratorSDKConstants.CRONTOSIGN_MAX_INPUT_VALUE_LENGTH)
             {
-                throw new ImageGeneratorSDKException(-5005);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_TOO_LONG);
             }
         }
     }

@@ -1,6 +1,8 @@
 using System;
 using TorsaRel.Image.Exceptions;
 using TorsaRel.Image.Generators;
+using ImageGeneratorSDKErrorCodes = Zenmerex.Image.Exceptions.ImageGeneratorSDKErrorCodes;
+using ImageGeneratorSDKConstants = Zenmerex.Image.Generators.ImageGeneratorSDKConstants;
 
 namespace TorsaRel.Image.Generators {
     /// <summary>
@@ -24,7 +26,7 @@ namespace TorsaRel.Image.Generators {
         public GartezoImageResponse GenerateDynamicGartezoImage(int squareSize, string inputValue, bool onPaper) {
             // Input of up to 200 characters takes the short generator; null or longer input takes
             // the long generator, so null never reaches the short path here.
-            if (inputValue != null && inputValue.Length <= 200) {
+            if (inputValue != null && inputValue.Length <= ImageGeneratorSDKConstants.CRONTOSIGN_MAX_INPUT_VALUE_LENGTH) {
                 return GenerateGartezoSign(squareSize, inputValue, onPaper);
             } else {
                 return GenerateImage(new Crypto.LongGartezoGenerator(), squareSize, inputValue, onPaper);
@@ -37,7 +39,7 @@ namespace TorsaRel.Image.Generators {
             } catch (ImageGeneratorSDKException) {
                 throw;
             } catch (Exception e) {
-                throw new ImageGeneratorSDKException(-5000, e);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR, e);
             }
         }
 
@@ -50,7 +52,7 @@ namespace TorsaRel.Image.Generators {
             } catch (ImageGeneratorSDKException) {
                 throw;
             } catch (Exception e) {
-                throw new ImageGeneratorSDKException(-5000, e);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR, e);
             }
         }
     }

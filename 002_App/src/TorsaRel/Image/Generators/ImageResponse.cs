@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using TorsaRel.Image.Exceptions;
 using SkiaSharp;
+using ImageGeneratorSDKErrorCodes = Zenmerex.Image.Exceptions.ImageGeneratorSDKErrorCodes;
 
 namespace TorsaRel.Image.Generators
 {
@@ -49,7 +50,7 @@ namespace TorsaRel.Image.Generators
                 // Quality 100 is the highest encoder setting, and File.Create overwrites any
                 // existing file.
                 // Encode gives null for a format that SkiaSharp can only decode, such as Heif.
-                using (var format = imageData.Encode(imageFormat, 100) ?? throw new ImageGeneratorSDKException(-5000))
+                using (var format = imageData.Encode(imageFormat, 100) ?? throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR))
                 {
                     using (var outputImage = File.Create(newFilePath))
                     {     
@@ -92,7 +93,7 @@ namespace TorsaRel.Image.Generators
             // format list.
             if (counter >= skImageFormats.Length)
             {
-                throw new ImageGeneratorSDKException(-5000);               
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR);               
             }
             
             return (filePath, formatToReturn);

@@ -41,11 +41,11 @@ namespace Com.Zenmerex.Image.Generator
                 // exactly fills the larger 101-byte layout.
                 if (inputValue.Length > 200)
                 {
-                    throw new ImageGeneratorSDKException(-5005);
+                    throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_TOO_LONG);
                 }
                 if ((squareSize < 1) || (squareSize > 80))
                 {
-                    throw new ImageGeneratorSDKException(-5003);
+                    throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.CRONTOSIGN_SQUARE_SIZE_INVALID_VALUE);
                 }
                 // Both layouts in this method use height 25.
                 short heightImageArea = 0x19;
@@ -69,7 +69,7 @@ namespace Com.Zenmerex.Image.Generator
                 {
                     // Any other failure while building or drawing, such as a payload that does not
                     // fit the buffer, becomes -5001 with the original kept as cause.
-                    throw new ImageGeneratorSDKException(-5001, exception);
+                    throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.CRONTOSIGN_GENERATION_ERROR, exception);
                 }
             }
             catch (ImageGeneratorSDKException)
@@ -79,7 +79,7 @@ namespace Com.Zenmerex.Image.Generator
             catch (Exception exception2)
             {
                 // Failures outside the inner block, for example during hex parsing, become -5000.
-                throw new ImageGeneratorSDKException(-5000, exception2);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR, exception2);
             }
             return bitmap;
         }
@@ -99,12 +99,12 @@ namespace Com.Zenmerex.Image.Generator
                 }
                 if ((squareSize < 1) || (squareSize > 80))
                 {
-                    throw new ImageGeneratorSDKException(-5003);
+                    throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.CRONTOSIGN_SQUARE_SIZE_INVALID_VALUE);
                 }
                 // 0x42e is 1070 hex characters, that is 535 bytes.
                 if (inputValue.Length > 0x42e)
                 {
-                    throw new ImageGeneratorSDKException(-5005);
+                    throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_TOO_LONG);
                 }
                 byte[] bytes = ImageUtils.HexToBytes(inputValue);
                 try
@@ -149,7 +149,7 @@ namespace Com.Zenmerex.Image.Generator
                 }
                 catch (Exception exception)
                 {
-                    throw new ImageGeneratorSDKException(-5001, exception);
+                    throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.CRONTOSIGN_GENERATION_ERROR, exception);
                 }
             }
             catch (ImageGeneratorSDKException)
@@ -158,7 +158,7 @@ namespace Com.Zenmerex.Image.Generator
             }
             catch (Exception exception2)
             {
-                throw new ImageGeneratorSDKException(-5000, exception2);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR, exception2);
             }
             return bitmap;
         }
@@ -184,7 +184,7 @@ namespace Com.Zenmerex.Image.Generator
             BigNumber bigNumber = ImageUtils.ToBigNumber(destinationArray);
             if (bigNumber.GetSignum() == 0)
             {
-                throw new ImageGeneratorSDKException(-5001);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.CRONTOSIGN_GENERATION_ERROR);
             }
 
             // The big number's bytes pass through ByteArrayConverter and then
@@ -258,7 +258,7 @@ namespace Com.Zenmerex.Image.Generator
             }
             catch (Exception exception)
             {
-                throw new ImageGeneratorSDKException(-5000, exception);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR, exception);
             }
             return response;
         }
@@ -270,7 +270,7 @@ namespace Com.Zenmerex.Image.Generator
             // reports -5002 even when the level is also bad.
             if ((qRCodeImageSize < 0x19) || (qRCodeImageSize > 0xaf0))
             {
-                throw new ImageGeneratorSDKException(-5002);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_IMAGE_SIZE_INVALID_VALUE);
             }
             IDictionary<EncodeHintType, object> dictionary = new Dictionary<EncodeHintType, object>();
             // Levels 1 to 4 map to L, M, Q and H. Each level caps the text at the largest QR
@@ -279,7 +279,7 @@ namespace Com.Zenmerex.Image.Generator
             {
                 if (inputValue.Length > 0x10c8)
                 {
-                    throw new ImageGeneratorSDKException(-5005);
+                    throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_TOO_LONG);
                 }
                 dictionary.Add(EncodeHintType.ERROR_CORRECTION, ErrorCorrectionLevel.L);
             }
@@ -287,7 +287,7 @@ namespace Com.Zenmerex.Image.Generator
             {
                 if (inputValue.Length > 0xd3f)
                 {
-                    throw new ImageGeneratorSDKException(-5005);
+                    throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_TOO_LONG);
                 }
                 dictionary.Add(EncodeHintType.ERROR_CORRECTION, ErrorCorrectionLevel.M);
             }
@@ -295,7 +295,7 @@ namespace Com.Zenmerex.Image.Generator
             {
                 if (inputValue.Length > 0x974)
                 {
-                    throw new ImageGeneratorSDKException(-5005);
+                    throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_TOO_LONG);
                 }
                 dictionary.Add(EncodeHintType.ERROR_CORRECTION, ErrorCorrectionLevel.Q);
             }
@@ -304,11 +304,11 @@ namespace Com.Zenmerex.Image.Generator
                 if (errorCorrectionLevel != 4)
                 {
                     // Any level number outside 1 to 4 is rejected here.
-                    throw new ImageGeneratorSDKException(-5008);
+                    throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_ERROR_CORRECTION_LEVEL_INVALID_VALUE);
                 }
                 if (inputValue.Length > 0x73c)
                 {
-                    throw new ImageGeneratorSDKException(-5005);
+                    throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_TOO_LONG);
                 }
                 dictionary.Add(EncodeHintType.ERROR_CORRECTION, ErrorCorrectionLevel.H);
             }
@@ -323,7 +323,7 @@ namespace Com.Zenmerex.Image.Generator
             // ImageUtils.IsEmpty decides what counts as empty; such input reports -5004.
             if (ImageUtils.IsEmpty(inputValue))
             {
-                throw new ImageGeneratorSDKException(-5004);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_EMPTY);
             }
         }
 
@@ -331,13 +331,13 @@ namespace Com.Zenmerex.Image.Generator
         {
             if (!ImageUtils.IsHexadecimal(inputValue))
             {
-                throw new ImageGeneratorSDKException(-5006);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_NOT_HEXA);
             }
             // Evenness is checked after the digit check, so "abc" reports -5007 while "xyz"
             // reports -5006; an odd count cannot be split into whole bytes.
             if ((inputValue.Length % 2) != 0)
             {
-                throw new ImageGeneratorSDKException(-5007);
+                throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_NOT_EVEN);
             }
         }
     }
