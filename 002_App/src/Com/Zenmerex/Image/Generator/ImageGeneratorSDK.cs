@@ -39,25 +39,25 @@ namespace Com.Zenmerex.Image.Generator
                 VerifyHexadecimalValue(inputValue);
                 // 200 hex characters is at most 100 bytes, which with the one-byte length prefix
                 // exactly fills the larger 101-byte layout.
-                if (inputValue.Length > 200)
+                if (inputValue.Length > ImageGeneratorSDKConstants.CRONTOSIGN_MAX_INPUT_VALUE_LENGTH)
                 {
                     throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_TOO_LONG);
                 }
-                if ((squareSize < 1) || (squareSize > 80))
+                if ((squareSize < ImageGeneratorSDKConstants.CRONTOSIGN_MIN_SQUARE_SIZE) || (squareSize > ImageGeneratorSDKConstants.CRONTOSIGN_MAX_SQUARE_SIZE))
                 {
                     throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.CRONTOSIGN_SQUARE_SIZE_INVALID_VALUE);
                 }
                 // Both layouts in this method use height 25.
-                short heightImageArea = 0x19;
+                short heightImageArea = 25;
                 byte[] bytes = ImageUtils.HexToBytes(inputValue);
                 try
                 {
                     // The +1 counts the length prefix byte. Example: 88 bytes gives 89, which is
                     // not above 89, so 89 bytes at width 50; 90 bytes gives 91, so 101 bytes at
                     // width 38.
-                    int num = (bytes.Length + 1) > 0x59 ? 0x65 : 0x59;
-                    short num2 = (short) ((num == 0x65) ? 0x26 : 50);
-                    bitmap = GenerateImageMatrix(squareSize, bytes, num, false, num2, onPaper, heightImageArea);
+                    int sizeMatrix = (bytes.Length + 1) > 89 ? 101 : 89;
+                    short widthImageArea = (short) ((sizeMatrix == 101) ? 38 : 50);
+                    bitmap = GenerateImageMatrix(squareSize, bytes, sizeMatrix, false, widthImageArea, onPaper, heightImageArea);
                 }
                 catch (ImageGeneratorSDKException)
                 {
@@ -93,16 +93,16 @@ namespace Com.Zenmerex.Image.Generator
                 VerifyHexadecimalValue(inputValue);
                 // Payloads of up to 200 hex characters go to GenerateGartezoSign, so they get the
                 // one-byte-prefix layout together with that method's own checks and codes.
-                if (inputValue.Length <= 200)
+                if (inputValue.Length <= ImageGeneratorSDKConstants.CRONTOSIGN_MAX_INPUT_VALUE_LENGTH)
                 {
                     return GenerateGartezoSign(squareSize, inputValue, onPaper);
                 }
-                if ((squareSize < 1) || (squareSize > 80))
+                if ((squareSize < ImageGeneratorSDKConstants.CRONTOSIGN_MIN_SQUARE_SIZE) || (squareSize > ImageGeneratorSDKConstants.CRONTOSIGN_MAX_SQUARE_SIZE))
                 {
                     throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.CRONTOSIGN_SQUARE_SIZE_INVALID_VALUE);
                 }
-                // 0x42e is 1070 hex characters, that is 535 bytes.
-                if (inputValue.Length > 0x42e)
+                // 1070 hex characters, that is 535 bytes.
+                if (inputValue.Length > ImageGeneratorSDKConstants.DYNAMIC_GARTEZO_IMAGE_MAX_INPUT_VALUE_LENGTH)
                 {
                     throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_TOO_LONG);
                 }
@@ -110,38 +110,38 @@ namespace Com.Zenmerex.Image.Generator
                 try
                 {
                     int length = bytes.Length;
-                    short num2;
-                    short num3;
-                    int num4;
+                    short widthImageArea;
+                    short heightImageArea;
+                    int sizeMatrix;
                     // Each tier sets a width, a height and a buffer size that holds the payload
                     // plus its two-byte prefix: under 200 bytes gives 201, under 352 gives 353,
                     // under 402 gives 403, and up to 535 gives 541. Example: 300 hex characters
                     // are 150 bytes, giving width 88, height 35 and 201 bytes.
                     if (length < 200)
                     {
-                        num2 = 0x58;
-                        num3 = 0x23;
-                        num4 = 0xc9;
+                        widthImageArea = 88;
+                        heightImageArea = 35;
+                        sizeMatrix = 201;
                     }
-                    else if (length < 0x160)
+                    else if (length < 352)
                     {
-                        num2 = 0x88;
-                        num3 = 0x2d;
-                        num4 = 0x161;
+                        widthImageArea = 136;
+                        heightImageArea = 45;
+                        sizeMatrix = 353;
                     }
-                    else if (length < 0x192)
+                    else if (length < 402)
                     {
-                        num2 = 0x150;
-                        num3 = 0x37;
-                        num4 = 0x193;
+                        widthImageArea = 336;
+                        heightImageArea = 55;
+                        sizeMatrix = 403;
                     }
                     else
                     {
-                        num2 = 0xc6;
-                        num3 = 0x37;
-                        num4 = 0x21d;
+                        widthImageArea = 198;
+                        heightImageArea = 55;
+                        sizeMatrix = 541;
                     }
-                    bitmap = GenerateImageMatrix(squareSize, bytes, num4, true, num2, onPaper, num3);
+                    bitmap = GenerateImageMatrix(squareSize, bytes, sizeMatrix, true, widthImageArea, onPaper, heightImageArea);
                 }
                 catch (ImageGeneratorSDKException)
                 {
@@ -196,11 +196,10 @@ namespace Com.Zenmerex.Image.Generator
         private static Bitmap GenerateImageMatrix(int squareSize, byte[] data, int sizeMatrix, bool useTwoBytesLengthDataField, int widthImageArea, bool onPaper, short heightImageArea)
         {
             List<short[]> matrix = MatrixConverter.Convert(GenerateDataMatrix(data, sizeMatrix, useTwoBytesLengthDataField), widthImageArea);
-            bool flag = onPaper;
-            // Only widths 50 and 0x150 (336) are drawn without rotation. That covers the 89-byte
+            // Only widths 50 and 336 are drawn without rotation. That covers the 89-byte
             // layout and the 353-to-403-byte tier; all other widths set rotate.
-            bool rotate = (widthImageArea != 50) && (widthImageArea != 0x150);
-            return ImageMatrixRenderer.GenerateImageMatrix(MatrixConverter.CreateImage(matrix, flag, rotate, heightImageArea), squareSize, heightImageArea);
+            bool rotate = (widthImageArea != 50) && (widthImageArea != 336);
+            return ImageMatrixRenderer.GenerateImageMatrix(MatrixConverter.CreateImage(matrix, onPaper, rotate, heightImageArea), squareSize, heightImageArea);
         }
 
         public static BWQRCodeResponse GenerateBWQRCode(int imageSize, string inputValue, int errorCorrectionLevel)
@@ -213,11 +212,11 @@ namespace Com.Zenmerex.Image.Generator
                 BitMatrix matrix = GenerateQRCodeMatrix(imageSize, inputValue, errorCorrectionLevel);
                 int height = matrix.Height;
                 int width = matrix.Width;
-                bool[][] numArray = new bool[width][];
+                bool[][] booleanMatrix = new bool[width][];
                 Bitmap image = new Bitmap(width, height);
                 for (int j = 0; j < width; j++)
                 {
-                    numArray[j] = new bool[height];
+                    booleanMatrix[j] = new bool[height];
                 }
                 for (int i = 0; i < height; i++)
                 {
@@ -226,18 +225,18 @@ namespace Com.Zenmerex.Image.Generator
                     int[] array = row.Array;
                     // This is rounded up to whole 32-bit words, so values can be longer than
                     // width; the extra entries are never read.
-                    bool[] values = new bool[array.Length * 0x20];
+                    bool[] values = new bool[array.Length * 32];
                     for (int k = 0; k < array.Length; k++)
                     {
                         // BitConverter emits each word in machine byte order, and
                         // System.Collections.BitArray numbers bits from the low bit of the first
                         // byte. On a little-endian machine values[32k + b] is therefore row
                         // position 32k + b; for example, bit 5 of word 1 lands in values[37].
-                        new System.Collections.BitArray(BitConverter.GetBytes(array[k])).CopyTo(values, 0x20 * k);
+                        new System.Collections.BitArray(BitConverter.GetBytes(array[k])).CopyTo(values, 32 * k);
                     }
                     for (int m = 0; m < width; m++)
                     {
-                        numArray[i][m] = values[m];
+                        booleanMatrix[i][m] = values[m];
                         // A set module is drawn black and recorded as true; a clear one is drawn
                         // white and recorded as false.
                         if (values[m])
@@ -250,7 +249,7 @@ namespace Com.Zenmerex.Image.Generator
                         }
                     }
                 }
-                response = new BWQRCodeResponse(image, numArray);
+                response = new BWQRCodeResponse(image, booleanMatrix);
             }
             catch (ImageGeneratorSDKException)
             {
@@ -268,32 +267,32 @@ namespace Com.Zenmerex.Image.Generator
             VerifyEmptyValue(inputValue);
             // The size must be 25 to 2800 inclusive. It is checked before the level, so a bad size
             // reports -5002 even when the level is also bad.
-            if ((qRCodeImageSize < 0x19) || (qRCodeImageSize > 0xaf0))
+            if ((qRCodeImageSize < ImageGeneratorSDKConstants.QRCODE_MIN_IMAGE_SIZE) || (qRCodeImageSize > ImageGeneratorSDKConstants.QRCODE_MAX_IMAGE_SIZE))
             {
                 throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_IMAGE_SIZE_INVALID_VALUE);
             }
             IDictionary<EncodeHintType, object> dictionary = new Dictionary<EncodeHintType, object>();
             // Levels 1 to 4 map to L, M, Q and H. Each level caps the text at the largest QR
             // symbol's alphanumeric capacity for that level: 4296, 3391, 2420 and 1852 characters.
-            if (errorCorrectionLevel == 1)
+            if (errorCorrectionLevel == ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_LOW)
             {
-                if (inputValue.Length > 0x10c8)
+                if (inputValue.Length > ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_LOW_MAX_INPUT_VALUE_LENGTH)
                 {
                     throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_TOO_LONG);
                 }
                 dictionary.Add(EncodeHintType.ERROR_CORRECTION, ErrorCorrectionLevel.L);
             }
-            else if (errorCorrectionLevel == 2)
+            else if (errorCorrectionLevel == ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_MIDDLE)
             {
-                if (inputValue.Length > 0xd3f)
+                if (inputValue.Length > ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_MIDDLE_MAX_INPUT_VALUE_LENGTH)
                 {
                     throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_TOO_LONG);
                 }
                 dictionary.Add(EncodeHintType.ERROR_CORRECTION, ErrorCorrectionLevel.M);
             }
-            else if (errorCorrectionLevel == 3)
+            else if (errorCorrectionLevel == ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_QUALITY)
             {
-                if (inputValue.Length > 0x974)
+                if (inputValue.Length > ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_QUALITY_MAX_INPUT_VALUE_LENGTH)
                 {
                     throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_TOO_LONG);
                 }
@@ -301,12 +300,12 @@ namespace Com.Zenmerex.Image.Generator
             }
             else
             {
-                if (errorCorrectionLevel != 4)
+                if (errorCorrectionLevel != ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_HIGH)
                 {
                     // Any level number outside 1 to 4 is rejected here.
                     throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_ERROR_CORRECTION_LEVEL_INVALID_VALUE);
                 }
-                if (inputValue.Length > 0x73c)
+                if (inputValue.Length > ImageGeneratorSDKConstants.QRCODE_ERROR_CORRECTION_LEVEL_HIGH_MAX_INPUT_VALUE_LENGTH)
                 {
                     throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INPUT_VALUE_TOO_LONG);
                 }

@@ -13,17 +13,17 @@ namespace Com.Zenmerex.Image.Generator
         /// <summary>
         /// 1070 hex characters, which is 535 payload bytes.
         /// </summary>
-        public const int DYNAMIC_GARTEZO_IMAGE_MAX_INPUT_VALUE_LENGTH = 0x42e;
-        public const int QRCODE_MIN_IMAGE_SIZE = 0x19;
+        public const int DYNAMIC_GARTEZO_IMAGE_MAX_INPUT_VALUE_LENGTH = 1070;
+        public const int QRCODE_MIN_IMAGE_SIZE = 25;
         /// <summary>
         /// The accepted range is inclusive, from 25 to 2800.
         /// </summary>
-        public const int QRCODE_MAX_IMAGE_SIZE = 0xaf0;
+        public const int QRCODE_MAX_IMAGE_SIZE = 2800;
         public const int QRCODE_MAX_INPUT_VALUE_LENGTH = 4296;
         public const int QRCODE_ERROR_CORRECTION_LEVEL_LOW_MAX_INPUT_VALUE_LENGTH = 4296;
-        public const int QRCODE_ERROR_CORRECTION_LEVEL_MIDDLE_MAX_INPUT_VALUE_LENGTH = 0xd3f;
-        public const int QRCODE_ERROR_CORRECTION_LEVEL_QUALITY_MAX_INPUT_VALUE_LENGTH = 0x974;
-        public const int QRCODE_ERROR_CORRECTION_LEVEL_HIGH_MAX_INPUT_VALUE_LENGTH = 0x73c;
+        public const int QRCODE_ERROR_CORRECTION_LEVEL_MIDDLE_MAX_INPUT_VALUE_LENGTH = 3391;
+        public const int QRCODE_ERROR_CORRECTION_LEVEL_QUALITY_MAX_INPUT_VALUE_LENGTH = 2420;
+        public const int QRCODE_ERROR_CORRECTION_LEVEL_HIGH_MAX_INPUT_VALUE_LENGTH = 1852;
         /// <summary>
         /// These are the values accepted as errorCorrectionLevel; they select L, M, Q and H in
         /// turn.
