@@ -157,7 +157,7 @@ namespace Crypto
 
 			if (output.Length < bytes)
 			{
-				throw new ArgumentOutOfRangeException(string.Format("Encryption output array must be bigger than or as big as the number of bytes: {0}.", (int)bytes));
+				throw new ArgumentOutOfRangeException(string.Format("Encryption output array must be bigger than or as big as the number of bytes: {0}.", bytes));
 			}
 
 			if (!this.disposed)

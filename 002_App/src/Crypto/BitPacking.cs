@@ -58,14 +58,14 @@ namespace Crypto
 			int j = theArraySizeInBytes - 1;
 			for (int i = theBitArray.Length - 1; i >= 0; i--)
 			{
-				if ((theBitArray[i] == true))
+				if (theBitArray[i] == true)
 				{
 					// Number of ^2 to add
 					var aNumberToAdd = 1 << numberOfBitsAdded;
 					// Merges both bytes.
 					var byteToAdd = theResultingByteArray[j] | aNumberToAdd;
 					// Force leftmost 8 bits to zero
-					theResultingByteArray[j] = (byte)((int)(255 & byteToAdd));
+					theResultingByteArray[j] = (byte)(255 & byteToAdd);
 				}
 				numberOfBitsAdded++;
 				if (numberOfBitsAdded == 8)
@@ -120,7 +120,7 @@ namespace Crypto
 			//Convert back to boolean array
 			for (var i = diff; i < theBoolArray.Length; i++)
 			{
-				theBoolArray[i] = (concatenatedBitStringFixedSizeForStaticRandomInput[j] == '1') ? (true) : (false);
+				theBoolArray[i] = concatenatedBitStringFixedSizeForStaticRandomInput[j] == '1';
 				j++;
 			}
 			return theBoolArray;

@@ -11,13 +11,13 @@ namespace Crypto
 		public readonly Nullable<int> ErrorCode;
 		public readonly ReadOnlyCollection<byte> Data;
 
-		public CryptoResult(int success) : this(success, (byte[])null)
+		public CryptoResult(int errorCode) : this(errorCode, null)
 		{
 		}
 
-		public CryptoResult(int success, byte[] value)
+		public CryptoResult(int errorCode, byte[] value)
 		{
-			this.ErrorCode = success;
+			this.ErrorCode = errorCode;
 			this.Data = value == null ? null : Array.AsReadOnly(value);
 		}
 	}

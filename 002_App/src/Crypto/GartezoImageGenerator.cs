@@ -68,9 +68,8 @@ namespace Crypto
 
             Array.Copy(inputBytes, 0, bytes, lengthInTwoBytes ? 2 : 1, inputBytes.Length);
             CryptoResult result = HexCodec.Decrypt(bytes);
-            int? errorCode = result.ErrorCode;
             // Also true when ErrorCode is null, so a missing code counts as failure.
-            if (errorCode != 0)
+            if (result.ErrorCode != 0)
             {
                 throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.CRONTOSIGN_GENERATION_ERROR);
             }

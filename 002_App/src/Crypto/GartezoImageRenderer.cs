@@ -49,8 +49,8 @@ namespace Crypto {
             int outerRadius = (int)Math.Round(pixelsPerSquare * 14d / 6d);
             int innerRadius = (int)Math.Round(pixelsPerSquare * 6d / 6d);
 
-            (float position, float size) outer = ((float)(offset / 2 + pixelsPerSquare * 4 / 2), (float)(pixelsPerSquare * (squaresPerSide + 6)));
-            (float position, float size) inner = ((float)(offset / 2 + pixelsPerSquare * 4), (float)(pixelsPerSquare * (squaresPerSide + 2)));
+            (float position, float size) outer = (offset / 2 + pixelsPerSquare * 4 / 2, pixelsPerSquare * (squaresPerSide + 6));
+            (float position, float size) inner = (offset / 2 + pixelsPerSquare * 4, pixelsPerSquare * (squaresPerSide + 2));
 
             // With pixelsPerSquare 6 the corner radii start at 14 and 6, and are reduced here to 7
             // and 3.

@@ -58,10 +58,10 @@ namespace Crypto
 			for (int i = 0; i < length; i++)
 			{
 				var firstChar = hexString[2 * i];
-				var firstByte = (byte)(ConvertHex(firstChar));
+				var firstByte = ConvertHex(firstChar);
 
 				var secondChar = hexString[2 * i + 1];
-				var secondByte = (byte)(ConvertHex(secondChar));
+				var secondByte = ConvertHex(secondChar);
 
 				bytes[i + offset] = (byte)((firstByte << 4) + secondByte);
 			}

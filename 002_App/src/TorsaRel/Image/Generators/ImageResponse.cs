@@ -16,7 +16,7 @@ namespace TorsaRel.Image.Generators
     public abstract class ImageResponse : IDisposable	
     {
         private SKBitmap _imageBitmap;
-        private static readonly string[] _supportedExtensions = {"JPG", "JPEG"}; 
+        private static readonly string[] _jpegExtensions = {"JPG", "JPEG"}; 
         private static readonly SKEncodedImageFormat[] _unsupportedFormats;
         private static readonly SKEncodedImageFormat[] _supportedFormats;
         protected bool isDisposed = false;
@@ -80,10 +80,10 @@ namespace TorsaRel.Image.Generators
                 if (fileExtension.Equals(formatToReturn.ToString(), StringComparison.OrdinalIgnoreCase))
                     break;
                 
-                // When the scan reaches Jpeg, an extension found in _supportedExtensions, ignoring
+                // When the scan reaches Jpeg, an extension found in _jpegExtensions, ignoring
                 // case, also ends the search with Jpeg.
                 if (formatToReturn.ToString() == SKEncodedImageFormat.Jpeg.ToString())
-                    if (_supportedExtensions.Contains(fileExtension, StringComparer.OrdinalIgnoreCase))
+                    if (_jpegExtensions.Contains(fileExtension, StringComparer.OrdinalIgnoreCase))
                         break;
                     
                 counter++;
