@@ -35,26 +35,26 @@ namespace App.Compression
 			{
 				throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.INTERNAL_ERROR);
 			}
-			int num = eccLength / blocks.Count;
-			List<short[]> list = new List<short[]>();
-			ErrorCorrectionEncoder encoder = new ErrorCorrectionEncoder((short)num);
-			short[] array = default(short[]);
-			for (int u = 0; u < blocks.Count; u++)
+			int eccPerBlock = eccLength / blocks.Count;
+			List<short[]> result = new List<short[]>();
+			ErrorCorrectionEncoder encoder = new ErrorCorrectionEncoder((short)eccPerBlock);
+			short[] encoded = default(short[]);
+			for (int index = 0; index < blocks.Count; index++)
 			{
-				array = encoder.Encode(blocks[u]);
-				list.Add(array);
+				encoded = encoder.Encode(blocks[index]);
+				result.Add(encoded);
 			}
-			return list;
+			return result;
 		}
 
 		private static List<short[]> SplitSymbols(short[] symbols, int eccLength)
 		{
-			List<short[]> list = new List<short[]>();
+			List<short[]> result = new List<short[]>();
 			// When data plus error correction fit in one 255-symbol block, the symbols are
 			// returned unsplit.
 			if (checked((long)symbols.Length + (long)eccLength) <= 255L)
 			{
-				list.Add(symbols);
+				result.Add(symbols);
 			}
 			else
 			{
@@ -62,36 +62,36 @@ namespace App.Compression
 				// 255, and the remainder goes to the first block. For example, 301 symbols with
 				// eccLength 20 gives ceil(321/255) = 2 blocks with base length 150 and remainder
 				// 1, so the first block holds 151 symbols and the second 150.
-				int num = (int)Math.Ceiling(checked((double)((long)symbols.Length + (long)eccLength) / 255.0));
-				int num2 = checked(symbols.Length / num);
-				int num3 = checked(symbols.Length % num);
-				int firstLength = checked(num2 + num3);
-				list.Add(ArrayHelpers.Slice(symbols, 0, firstLength));
+				int blockCount = (int)Math.Ceiling(checked((double)((long)symbols.Length + (long)eccLength) / 255.0));
+				int blockLength = checked(symbols.Length / blockCount);
+				int remainder = checked(symbols.Length % blockCount);
+				int firstLength = checked(blockLength + remainder);
+				result.Add(ArrayHelpers.Slice(symbols, 0, firstLength));
 				// The remaining blocks start right after the first and each take the base length,
 				// so together the blocks cover every symbol exactly once.
-				for (int blockIndex = 0; blockIndex < num - 1; blockIndex++)
+				for (int blockIndex = 0; blockIndex < blockCount - 1; blockIndex++)
 				{
-					list.Add(ArrayHelpers.Slice(symbols, firstLength + blockIndex * num2, num2));
+					result.Add(ArrayHelpers.Slice(symbols, firstLength + blockIndex * blockLength, blockLength));
 				}
 			}
-			return list;
+			return result;
 		}
 
 		private static short[] BitsToSymbols(bool[] bits)
 		{
 			checked
 			{
-				bool[] p = default(bool[]);
+				bool[] byteBits = default(bool[]);
 				// Integer division drops trailing bits that do not fill a whole 8-bit symbol.
-				short[] array = new short[unchecked(bits.Length / 8)];
-				int num = default(int);
-				for (int num2 = 0; num2 < array.Length; num2++)
+				short[] symbols = new short[unchecked(bits.Length / 8)];
+				int offset = default(int);
+				for (int index = 0; index < symbols.Length; index++)
 				{
-					num = 8 * num2;
-					p = ArrayHelpers.Slice(bits, num, 8);
-					array[num2] = (short)BitConverterHelper.BoolsToInt(p);
+					offset = 8 * index;
+					byteBits = ArrayHelpers.Slice(bits, offset, 8);
+					symbols[index] = (short)BitConverterHelper.BoolsToInt(byteBits);
 				}
-				return array;
+				return symbols;
 			}
 		}
 
@@ -99,16 +99,16 @@ namespace App.Compression
 		{
 			// Starts from the first block, so an empty list throws on this index; later blocks are
 			// appended in order.
-			short[] array = blocks[0];
-			for (int num = 0; num < blocks.Count; num++)
+			short[] joined = blocks[0];
+			for (int index = 0; index < blocks.Count; index++)
 			{
-				if (num == 0)
+				if (index == 0)
 				{
 					continue;
 				}
-				array = ArrayHelpers.Concat(array, blocks[num]);
+				joined = ArrayHelpers.Concat(joined, blocks[index]);
 			}
-			return FramePatternBuilder.BuildPattern(ExpandToPairs(array), setMarker, remove2DBarcode, size);
+			return FramePatternBuilder.BuildPattern(ExpandToPairs(joined), setMarker, remove2DBarcode, size);
 		}
 
 		private static short[] ExpandToPairs(short[] symbols)
@@ -116,21 +116,21 @@ namespace App.Compression
 			checked
 			{
 				bool[] bits = default(bool[]);
-				int num = default(int);
+				int pair = default(int);
 				int symbolIndex = default(int);
 				short pairsPerSymbol = 4;
 				// Each 8-bit symbol becomes four 2-bit values in the range 0 to 3, so 10 symbols
 				// give 40 entries.
-				short[] array = new short[symbols.Length * pairsPerSymbol];
+				short[] pairs = new short[symbols.Length * pairsPerSymbol];
 				for (symbolIndex = 0; symbolIndex < symbols.Length; symbolIndex++)
 				{
 					bits = BitConverterHelper.LongToBits(symbols[symbolIndex], 8);
-					for (num = 0; num < pairsPerSymbol; num++)
+					for (pair = 0; pair < pairsPerSymbol; pair++)
 					{
-						array[symbolIndex * pairsPerSymbol + num] = (short)BitConverterHelper.BoolsToInt(ArrayHelpers.Slice(bits, num * 2, 2));
+						pairs[symbolIndex * pairsPerSymbol + pair] = (short)BitConverterHelper.BoolsToInt(ArrayHelpers.Slice(bits, pair * 2, 2));
 					}
 				}
-				return array;
+				return pairs;
 			}
 		}
 	}
@@ -171,12 +171,12 @@ namespace App.Compression
 			checked
 			{
 				int result = 11994318;
-				for (int num2 = 0; num2 < data.Length; num2++)
+				for (int index = 0; index < data.Length; index++)
 				{
 					// XORs each byte with the register's top 8 bits to pick a table entry, then
 					// XORs that entry into the register shifted left one byte. The mask keeps the
 					// low 24 bits, so the result stays between 0 and 0xFFFFFF.
-					result = ((result << 8) ^ CrcTable[(data[num2] ^ (result >> 16)) & 0xFF]) & 0xFFFFFF;
+					result = ((result << 8) ^ CrcTable[(data[index] ^ (result >> 16)) & 0xFF]) & 0xFFFFFF;
 				}
 				return result;
 			}
@@ -187,9 +187,9 @@ namespace App.Compression
 			// The checksum covers the packed bytes, and its 24-bit form follows the unchanged
 			// original bits, so the output is 24 bits longer.
 			byte[] bytes = BitConverterHelper.BoolsToBytes(bits);
-			int num = ComputeCrc24(bytes);
-			bool[] p = BitConverterHelper.LongToBits(num, 24);
-			return ArrayHelpers.Concat(bits, p);
+			int checksum = ComputeCrc24(bytes);
+			bool[] checksumBits = BitConverterHelper.LongToBits(checksum, 24);
+			return ArrayHelpers.Concat(bits, checksumBits);
 		}
 	}
 }
