@@ -1,4 +1,4 @@
-namespace Alerts { using Alerts; 
+namespace Alerts {
 using System;
 using System.Threading.Tasks;
 using FirebaseAdmin.Messaging;

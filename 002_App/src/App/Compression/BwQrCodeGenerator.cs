@@ -1,7 +1,7 @@
 /*
  * Turns a text string into a black-and-white QR code image plus a matching boolean module matrix.
  * GenerateBWQRCode first validates the size and text. GetBitMatrix then builds an error-correction
- * hint; while doing so, GetModeInput and GetCharLimit reject text longer than the limit for its
+ * hint; while doing so, GetMaxCharsAllowed and GetCharLimit reject text longer than the limit for its
  * detected mode and level. ZXing then encodes the text into a BitMatrix, and ConstructBWQRCode
  * unpacks that matrix row by row into both an SKBitmap and a bool grid. Every failure leaves as an
  * ImageGeneratorSDKException carrying a negative error code.
@@ -27,7 +27,7 @@ namespace App.Compression
             try
             {
                 // Validation must run before the hint is built, because the Regex checks in
-                // GetModeInput would throw on a null string; here null or empty text fails with
+                // GetMaxCharsAllowed would throw on a null string; here null or empty text fails with
                 // -5004 instead.
                 ValidateParameters(imageSize, inputValue);
                 return ConstructBWQRCode(GetBitMatrix(imageSize, inputValue, errorCorrectionLevel));
@@ -74,7 +74,7 @@ namespace App.Compression
             // The limit depends on both the detected mode and the level, and an invalid level
             // already throws -5008 inside this lookup. Example: a 4000-character string taking the
             // digit branch at level 3 has limit 3993, so it fails with -5002.
-            var maxLength = GetModeInput(inputValue, errorCorrectionLevel);
+            var maxLength = GetMaxCharsAllowed(inputValue, errorCorrectionLevel);
             if (inputValue.Length > maxLength)
             {
                 throw new ImageGeneratorSDKException(ImageGeneratorSDKErrorCodes.QRCODE_IMAGE_SIZE_INVALID_VALUE);
@@ -145,7 +145,7 @@ namespace App.Compression
             return new BWQRCodeResponse(bitmap, bwMatrix);
         }
 
-        private static int GetModeInput(string inputValue, int errorCorrectionLevel)
+        private static int GetMaxCharsAllowed(string inputValue, int errorCorrectionLevel)
         {
             QrEncodingMode mode;
             // Patterns are tried in order and the first that matches picks the mode, which only
